@@ -1,0 +1,11 @@
+namespace BrariNor
+{
+	public enum LicenseStates
+	{
+		Healthy,
+		ExpiringSoon,
+		InGracePeriod,
+		Expired,
+		Unknown,
+	}
+}

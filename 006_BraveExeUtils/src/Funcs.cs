@@ -1,0 +1,20 @@
+using System;
+
+namespace Utils
+{
+    public class Funcs
+    {
+
+        public static void Try(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+    }
+}

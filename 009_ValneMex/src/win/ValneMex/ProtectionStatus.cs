@@ -1,0 +1,4 @@
+using ValneMex.Alerts;
+
+namespace ValneMex {
+}

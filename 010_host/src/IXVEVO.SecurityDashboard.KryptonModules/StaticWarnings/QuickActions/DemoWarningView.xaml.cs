@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace IXVEVO.SecurityDashboard.KryptonModules.StaticWarnings.QuickActions;
+
+/// <summary>
+/// Interaction logic for DemoWarningView.xaml
+/// </summary>
+public partial class DemoWarningView : UserControl
+{
+    /// <summary>
+    /// Constructor
+    /// </summary>
+    public DemoWarningView()
+    {
+        InitializeComponent();
+    }
+}

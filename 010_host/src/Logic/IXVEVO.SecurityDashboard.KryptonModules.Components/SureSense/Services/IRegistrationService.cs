@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace IXVEVO.SecurityDashboard.KryptonModules.Registration
+{
+    public interface IRegistrationService
+    {
+        Task Register();
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXVEVO.SecurityDashboard.KryptonModules.Activation
+{
+    public interface IConsoleWindowService
+    {
+        bool ConsoleOpen();
+    }
+}
