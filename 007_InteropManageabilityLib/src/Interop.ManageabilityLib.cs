@@ -31,6 +31,7 @@ namespace ManageabilityLib {
         KryptonDeviceCapabilitiesTypeUxen = 32,
         KryptonDeviceCapabilitiesTypeBRM = 64,
         KryptonDeviceCapabilitiesTypeAll = 128,
+        Type_Krypton_DM = KryptonDeviceCapabilitiesTypeAll,
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -96,13 +97,18 @@ namespace ManageabilityLib {
         MgmtActionCancelInitFailed = 12,
         MgmtActionTmplCreateBlocked = 15,
         MgmtActionCancelTmplCreateBlocked = 16,
+        TemplateCreationBlocked = MgmtActionTmplCreateBlocked,
+        RequestRestart = 1,
+        InformTechnicalSupport = 2,
+        LastTemplatingUpdatesFailed = 3,
+        LastTemplateCreateFailedOnAction = 4,
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8), Guid("226EE840-8406-4863-83BE-B6AD87D3CAAA"), ComConversionLoss]
     public struct ManagementAgentActionsList {
         public int length;
         [ComConversionLoss]
-        public nint actions;
+        public System.IntPtr actions;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 4), Guid("59742192-E6D6-46E4-AC29-F2B508EB5887")]
@@ -144,14 +150,14 @@ namespace ManageabilityLib {
     public struct MicroVMInfoRuntimeStats {
         public int count;
         [ComConversionLoss]
-        public nint stats;
+        public System.IntPtr stats;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8), ComConversionLoss]
     public struct MicroVMProxyList {
         public int count;
         [ComConversionLoss]
-        public nint proxies;
+        public System.IntPtr proxies;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -192,6 +198,9 @@ namespace ManageabilityLib {
         ProtectedMode = 1,
         UnProtectedModeDisabled = 2,
         BlockedMode = 5,
+        Protected = ProtectedMode,
+        Unsafe = UnProtectedModeDisabled,
+        NotRunning = BlockedMode,
     }
 
     public enum ProxyState {
@@ -223,29 +232,29 @@ namespace ManageabilityLib {
     [ComConversionLoss, StructLayout(LayoutKind.Sequential, Pack = 8), Guid("2310E7DC-D10B-449F-8D31-A79CFC03DD10")]
     public struct StateQualifier {
         [ComConversionLoss]
-        public nint running;
+        public System.IntPtr running;
         [ComConversionLoss]
-        public nint foregroundTemplating;
+        public System.IntPtr foregroundTemplating;
         [ComConversionLoss]
-        public nint disabled;
+        public System.IntPtr disabled;
         [ComConversionLoss]
-        public nint stopped;
+        public System.IntPtr stopped;
         [ComConversionLoss]
-        public nint blockedPermanent;
+        public System.IntPtr blockedPermanent;
         [ComConversionLoss]
-        public nint blockedTransient;
+        public System.IntPtr blockedTransient;
         [ComConversionLoss]
-        public nint checkingRequirement;
+        public System.IntPtr checkingRequirement;
         [ComConversionLoss]
-        public nint checkingTemplate;
+        public System.IntPtr checkingTemplate;
         [ComConversionLoss]
-        public nint noTemplate;
+        public System.IntPtr noTemplate;
         [ComConversionLoss]
-        public nint backgroundTemplating;
+        public System.IntPtr backgroundTemplating;
         [ComConversionLoss]
-        public nint checkingMachineStatus;
+        public System.IntPtr checkingMachineStatus;
         [ComConversionLoss]
-        public nint pendingAutoUpdates;
+        public System.IntPtr pendingAutoUpdates;
     }
 
     public enum TemplateCreateCategory {
@@ -322,6 +331,11 @@ namespace ManageabilityLib {
         TemplateCanceling = 7,
         TemplatePausedQueued = 8,
         TemplatePausedInProgress = 9,
+        StartingType = TemplateQueued,
+        InProgressType = TemplateInProgress,
+        CancelingType = TemplateCanceling,
+        PausedQueuedType = TemplatePausedQueued,
+        PausedInProgressType = TemplatePausedInProgress,
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -342,7 +356,7 @@ namespace ManageabilityLib {
     public struct TemplateCreateStateList {
         public int length;
         [ComConversionLoss]
-        public nint a;
+        public System.IntPtr a;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 4), Guid("76055E9D-3B85-4FE6-97AD-CE91FE663B5B")]
@@ -362,16 +376,16 @@ namespace ManageabilityLib {
         [MarshalAs(UnmanagedType.BStr)]
         public string usableTemplate;
         [ComConversionLoss]
-        public nint coveringTemplateState;
+        public System.IntPtr coveringTemplateState;
         [ComConversionLoss]
-        public nint usableTemplateState;
+        public System.IntPtr usableTemplateState;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8), ComConversionLoss]
     public struct TemplateDataForUsers {
         public int count;
         [ComConversionLoss]
-        public nint usersData;
+        public System.IntPtr usersData;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
@@ -495,6 +509,22 @@ namespace ManageabilityLib {
         UserStateCheckingMachineStatus = 11,
         UserStateRunningSuspended = 12,
         UserStatePendingAutoUpdates = 13,
+        Unknown = UserStateUnknown,
+        Running = UserStateRunning,
+        ForegroundTemplating = UserStateForegroundTemplating,
+        CreatingTemplateForeground = UserStateForegroundTemplating,
+        Disabled = UserStateDisabled,
+        Stopped = UserStateStopped,
+        BlockedPermanent = UserStateBlockedPermanent,
+        BlockedTransient = UserStateBlockedTransient,
+        CheckingRequirement = UserStateCheckingRequirement,
+        CheckingTemplate = UserStateCheckingTemplate,
+        NoTemplate = UserStateNoTemplate,
+        BackgroundTemplating = UserStateBackgroundTemplating,
+        CreatingTemplateBackground = UserStateBackgroundTemplating,
+        CheckingMachineStatus = UserStateCheckingMachineStatus,
+        RunningSuspended = UserStateRunningSuspended,
+        PendingAutoUpdates = UserStatePendingAutoUpdates,
     }
 
     public enum VMBasicState {

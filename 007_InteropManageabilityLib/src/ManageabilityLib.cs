@@ -341,5 +341,13 @@ namespace ManageabilityLib {
         
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         public virtual extern void GetCurrentGpuLuid(out long luid);
+        
+        public virtual extern event IBrDevicePerUserNotificationEvents_StateChangedEventHandler StateChanged;
+        
+        public virtual extern event IBrDevicePerUserNotificationEvents_DoActionsEventHandler DoActions;
+        
+        public virtual extern event IBrDevicePerUserNotificationEvents_ReconnectedEventHandler Reconnected;
+        
+        public virtual extern event IBrDevicePerUserNotificationEvents_DisconnectedEventHandler Disconnected;
     }
 }

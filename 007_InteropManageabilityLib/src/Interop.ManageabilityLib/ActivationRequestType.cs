@@ -7,6 +7,8 @@ namespace ManageabilityLib
     public enum ActivationRequestType
     {
         ActivateIfNotInFactory = 1,
-        ActivateIfApplicationsInstalled
+        ActivateIfApplicationsInstalled,
+        LiveActivationCheck = ActivateIfNotInFactory,
+        LiveActivationApplicationCheck = ActivateIfApplicationsInstalled
     }
 }

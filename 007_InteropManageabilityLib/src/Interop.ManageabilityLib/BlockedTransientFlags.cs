@@ -29,6 +29,8 @@ namespace ManageabilityLib
         AXFastBootBug = 0x00800000,
         AXBcdBootFail = 0x01000000,
         UnsupportedConfiguration = 0x02000000,
-        HyperVArm64SupportMissing = 0x04000000
+        HyperVArm64SupportMissing = 0x04000000,
+        PendingReboot = vSentryRebootPending,
+        FirewallOff = 0x00000020
     }
 }

@@ -20,7 +20,9 @@ namespace ManageabilityLib
             m_aEventSinkHelpers = new ArrayList();
         }
 
-        public void add_StateChanged(IBrDevicePerUserNotificationEvents_StateChangedEventHandler value)
+        public event IBrDevicePerUserNotificationEvents_StateChangedEventHandler StateChanged
+        {
+            add
         {
             lock(this)
             {
@@ -37,7 +39,7 @@ namespace ManageabilityLib
             }
         }
 
-        public void remove_StateChanged(IBrDevicePerUserNotificationEvents_StateChangedEventHandler value)
+            remove
         {
             lock(this)
             {
@@ -62,8 +64,11 @@ namespace ManageabilityLib
                 }
             }            
         }
+        }
 
-        public void add_DoActions(IBrDevicePerUserNotificationEvents_DoActionsEventHandler value)
+        public event IBrDevicePerUserNotificationEvents_DoActionsEventHandler DoActions
+        {
+            add
         {
             lock(this)
             {
@@ -80,7 +85,7 @@ namespace ManageabilityLib
             }
         }
 
-        public void remove_DoActions(IBrDevicePerUserNotificationEvents_DoActionsEventHandler value)
+            remove
         {
             lock(this)
             {
@@ -105,8 +110,11 @@ namespace ManageabilityLib
                 }
             }            
         }
+        }
 
-        public void add_Reconnected(IBrDevicePerUserNotificationEvents_ReconnectedEventHandler value)
+        public event IBrDevicePerUserNotificationEvents_ReconnectedEventHandler Reconnected
+        {
+            add
         {
             lock(this)
             {
@@ -123,7 +131,7 @@ namespace ManageabilityLib
             }
         }
 
-        public void remove_Reconnected(IBrDevicePerUserNotificationEvents_ReconnectedEventHandler value)
+            remove
         {
             lock(this)
             {
@@ -148,8 +156,11 @@ namespace ManageabilityLib
                 }
             }            
         }
+        }
 
-        public void add_Disconnected(IBrDevicePerUserNotificationEvents_DisconnectedEventHandler value)
+        public event IBrDevicePerUserNotificationEvents_DisconnectedEventHandler Disconnected
+        {
+            add
         {
             lock(this)
             {
@@ -166,7 +177,7 @@ namespace ManageabilityLib
             }
         }
 
-        public void remove_Disconnected(IBrDevicePerUserNotificationEvents_DisconnectedEventHandler value)
+            remove
         {
             lock(this)
             {
@@ -191,6 +202,7 @@ namespace ManageabilityLib
                 }
             }            
         }
+        }
 
         public IBrDevicePerUserNotificationEvents_EventProvider(Object ContainerObject)
         {
@@ -199,8 +211,29 @@ namespace ManageabilityLib
 
         public void Dispose()
         {
-            Finalize();
+            Cleanup();
             GC.SuppressFinalize(this);
+        }
+
+        ~IBrDevicePerUserNotificationEvents_EventProvider()
+        {
+            Cleanup();
+        }
+
+        // Unadvises every sink helper and releases the connection point (what tlbimp's Finalize does).
+        private void Cleanup()
+        {
+            lock(this)
+            {
+                if (m_ConnectionPoint == null) return;
+                foreach (IBrDevicePerUserNotificationEvents_SinkHelper helper in m_aEventSinkHelpers)
+                {
+                    m_ConnectionPoint.Unadvise(helper.m_dwCookie);
+                }
+                Marshal.ReleaseComObject(m_ConnectionPoint);
+                m_ConnectionPoint = null;
+                m_aEventSinkHelpers = null;
+            }
         }
     }
 }
