@@ -278,11 +278,13 @@ namespace Utils
     public class LogUtils
     {
         public static IBrLogger Logger = new BrLogger();
+        public const String LOG_TAG = "QuaraDex";
 
         public static void Initialize(String appId)
         {
             Logger.AppId = appId;
             Funcs.Try(() => Logger.AddSink(BrLogSink.Create(appId)));
+            Logger.AddSink(new TraceLogSink());
         }
 
         public static void LogError(String message, String file = "", Int32 line = 0, String function = "")

@@ -12,7 +12,15 @@ namespace Utils
 
         public static void RemoveCurrentDirFromDllSearchOrder()
         {
-            Boolean success = SetDllDirectory("");
+            Boolean success;
+            try
+            {
+                success = SetDllDirectory("");
+            }
+            catch (Exception error) when (error is EntryPointNotFoundException || error is DllNotFoundException)
+            {
+                return; // Not on Windows: there is no DLL search order to change.
+            }
             if (!success)
             {
                 Int32 errorCode = Marshal.GetLastWin32Error();
