@@ -69,7 +69,7 @@ namespace ValneMex
             {
                 EnsureDS();
 
-                mLocalDS.GetLicenseInformation(ref licenseInfo);
+                mLocalDS.GetLicenseInformation(out licenseInfo);
                 cLicenseInfo = new BrLicenseInfo(licenseInfo);
             }
             catch (COMException e)
@@ -379,7 +379,7 @@ namespace ValneMex
         {
             EnsureDS();
             string value = "";
-            mLocalDS.GetBRMProperty(name, ref value);
+            mLocalDS.GetBRMProperty(name, out value);
             return value ?? "";
         }
 

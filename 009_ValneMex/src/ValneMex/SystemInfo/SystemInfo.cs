@@ -71,7 +71,7 @@ namespace ValneMex
 			string name = default;
 			foreach (ManageabilityLib.IKryptonDeviceCapability cap in (Array)caps.caps)
 			{
-				cap.GetName(ref name);
+				cap.GetName(out name);
 				if (name == capName)
 					return cap;
 			}
@@ -84,7 +84,7 @@ namespace ValneMex
 			string name = default;
 			foreach (ManageabilityLib.IKryptonDeviceCapability cap in (Array)caps.caps)
 			{
-				cap.GetName(ref name);
+				cap.GetName(out name);
 				if (name == capName)
 					return true;
 			}

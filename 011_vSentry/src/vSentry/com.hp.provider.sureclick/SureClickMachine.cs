@@ -6,6 +6,7 @@ using System.Linq;
 using System.Management.Instrumentation;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using ValneMex;
 
 namespace com.hp.provider.sureclick
 {
@@ -318,27 +319,6 @@ namespace com.hp.provider.sureclick
       }
     }
 
-    private class BrActiveVMStats
-    {
-      public int BrowserVMs { get; private set; }
-      public int DocumentVMs { get; private set; }
-      public int PreviewVMs { get; private set; }
-      public int ProtectedVMs { get; private set; }
-
-      public int TotalMicroVMs
-      {
-        get { return BrowserVMs + DocumentVMs + PreviewVMs; }
-      }
-
-      public BrActiveVMStats(ActiveVMStats stats)
-      {
-        BrowserVMs = stats.browserVMs;
-        DocumentVMs = stats.documentVMs;
-        PreviewVMs = stats.previewVMs;
-        ProtectedVMs = stats.protectedVMs;
-      }
-    }
-
     private BrActiveVMStats GetActiveVMStats()
     {
       ActiveVMStats snapshot = new ActiveVMStats();
@@ -354,20 +334,6 @@ namespace com.hp.provider.sureclick
     public int ActiveMicroVMs
     {
       get { return GetActiveVMStats().TotalMicroVMs; }
-    }
-
-    public class BrCumulativeVMStats
-    {
-      public long VMsCreated { get; private set; }
-      public long DocsOpened { get; private set; }
-      public long PagesOpened { get; private set; }
-
-      public BrCumulativeVMStats(CumulativeVMStats stats)
-      {
-        VMsCreated = stats.vmsCreated;
-        DocsOpened = stats.documentsOpened;
-        PagesOpened = stats.pagesOpened;
-      }
     }
 
     private BrCumulativeVMStats GetCumulativeVMStats()

@@ -386,7 +386,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("GetCurrentActions"))
 				{
-					mUserDeviceService.GetCurrentActions(ref gotList);
+					mUserDeviceService.GetCurrentActions(out gotList);
 				}
 				OnDeviceCallSucceeded();
 				if (gotList.actions != IntPtr.Zero)
@@ -434,7 +434,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("GetStatus"))
 				{
-					mUserDeviceService.GetStatus(ref nState);
+					mUserDeviceService.GetStatus(out nState);
 				}
 				brState = BrUserState.MarshalState(nState);
 				OnDeviceCallSucceeded();
@@ -507,17 +507,17 @@ namespace ValneMex
 				{
 					if (mCurrentSessionUserSid == null)
 					{
-						mUserDeviceService.GetUserSid(ref mCurrentSessionUserSid);
+						mUserDeviceService.GetUserSid(out mCurrentSessionUserSid);
 					}
 				}
 				using (new SlowCallLogger("GetOverallUserTemplateCreateState"))
 				{
-					mUserDeviceService.GetOverallUserTemplateCreateState(mCurrentSessionUserSid, ref templateData);
+					mUserDeviceService.GetOverallUserTemplateCreateState(mCurrentSessionUserSid, out templateData);
 				}
 				int usable = 0;
 				using (new SlowCallLogger("IsUsableTemplateAvailable"))
 				{
-					mUserDeviceService.IsUsableTemplateAvailable(ref usable);
+					mUserDeviceService.IsUsableTemplateAvailable(out usable);
 				}
 				brState.SetInitializationState(templateData, Helpers.BoolIntToBool(usable));
 				OnDeviceCallSucceeded();
@@ -906,7 +906,7 @@ namespace ValneMex
 
 				using (new SlowCallLogger("GetApplicationStats"))
 				{
-					mUserDeviceService.GetApplicationStats(options, ref stats);
+					mUserDeviceService.GetApplicationStats(options, out stats);
 				}
 				brStats = new BrApplicationStats(stats);
 				OnDeviceCallSucceeded();
@@ -937,7 +937,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("GetActiveVMStats"))
 				{
-					mUserDeviceService.GetActiveVMStats(ref stats);
+					mUserDeviceService.GetActiveVMStats(out stats);
 				}
 				brStats = new BrActiveVMStats(stats);
 				OnDeviceCallSucceeded();
@@ -964,7 +964,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("GetCumulativeVMStats"))
 				{
-					mUserDeviceService.GetCumulativeVMStats(ref stats);
+					mUserDeviceService.GetCumulativeVMStats(out stats);
 				}
 				brStats = new BrCumulativeVMStats(stats);
 				OnDeviceCallSucceeded();
@@ -1050,7 +1050,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("GetCurrentUserDirectory"))
 				{
-					mUserDeviceService.GetCurrentUserDirectory(ref udr);
+					mUserDeviceService.GetCurrentUserDirectory(out udr);
 				}
 				brUserDir = new BrUserDirectoryRecord(udr);
 				OnDeviceCallSucceeded();
@@ -1077,7 +1077,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("FindDeviceCapabilities"))
 				{
-					mUserDeviceService.FindDeviceCapabilities(KryptonDeviceCapabilitiesType.Type_Krypton_DM, ref caps);
+					mUserDeviceService.FindDeviceCapabilities(KryptonDeviceCapabilitiesType.Type_Krypton_DM, out caps);
 				}
 				brCaps = new BrKryptonDeviceCapabilities(caps);
 				OnDeviceCallSucceeded();
@@ -1120,7 +1120,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("GetThreatName"))
 				{
-					mUserDeviceService.GetThreatName(hash, 8, ref threatName);
+					mUserDeviceService.GetThreatName(hash, 8, out threatName);
 				}
 				OnDeviceCallSucceeded();
 			}
@@ -1149,7 +1149,7 @@ namespace ValneMex
 			{
 				using (new SlowCallLogger("CanExtensionBeOpenedInuVM"))
 				{
-					mUserDeviceService.CanExtensionBeOpenedInuVM(fileExt, ref openable);
+					mUserDeviceService.CanExtensionBeOpenedInuVM(fileExt, out openable);
 				}
 				OnDeviceCallSucceeded();
 			}
