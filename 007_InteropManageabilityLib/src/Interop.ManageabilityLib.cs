@@ -201,6 +201,7 @@ namespace ManageabilityLib {
         Protected = ProtectedMode,
         Unsafe = UnProtectedModeDisabled,
         NotRunning = BlockedMode,
+        Enabled = ProtectedMode,
     }
 
     public enum ProxyState {

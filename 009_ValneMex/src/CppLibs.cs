@@ -339,7 +339,16 @@ namespace ValneMex
         public enum PropertyType
         {
             User = 0,
-            Machine = 1
+            Machine = 1,
+            Local = User,
+            LOCAL = User,
+            VOLATILE = User,
+            BOOL_PREF = User,
+            Client = User,
+            UserConfig = User,
+            Persistent = User,
+            Persistant = User,
+            SystemConfig = Machine,
         }
 
         public static void SetProperty(string name, string value, PropertyType type = PropertyType.Machine)

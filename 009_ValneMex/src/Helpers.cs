@@ -11,7 +11,7 @@ using Microsoft.Win32;
 
 namespace ValneMex
 {
-    public class Helpers
+    public static class Helpers
     {
         public static readonly DateTime kUnixEpoch =
             new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -171,7 +171,7 @@ namespace ValneMex
             return string.Format(args, value);
         }
 
-        public static Visibility BoolToVisiblity(bool visible)
+        public static Visibility BoolToVisiblity(this bool visible)
         {
             return visible ? Visibility.Visible : Visibility.Collapsed;
         }

@@ -6,7 +6,16 @@ namespace ValneMex {
         MaintenanceRunning,
         Disabled,
         Error,
-        Unknown
+        Unknown,
+        // Names of 010's SureClickService switch; the last three are states 009 does not report.
+        Ok = Functional,
+        Warning = Warnings,
+        Initializing = MaintenanceRunning,
+        Initialized = Maintenance,
+        NotExecuting = Disabled,
+        RebootPending = 7,
+        Notification = 8,
+        NotCompatible = 9,
     }
 
     public enum BrHealthWarningReason {

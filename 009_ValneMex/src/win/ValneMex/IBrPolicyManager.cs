@@ -5,11 +5,14 @@ namespace ValneMex {
         Unknown,
         NoTemplate,
         UsableTemplate,
+        NoUsableTemplate,
+        ImperfectTemplate,
     }
 
     public enum LicenseSku {
         // These are the values used by the web portal, when creating a new
         // customer account, on the 'License Information' page.
+        DevelopmentLicense = 0,
         vSentryEvalLicense = 1,
         vSentryLicense,
         McAfeeEvalLicense,

@@ -6,7 +6,13 @@ namespace ValneMex {
         None            = 0,
         Admins          = 1,
         UsersWithReason = 2,
-        AdminsWithReason = 3
+        AdminsWithReason = 3,
+        Forced = None,
+        UserOptional = UsersWithReason,
+        UserAndAdmin = AdminsWithReason,
+        AdminCanEnable = Admins,
+        UserCanEnableAndDisable = UsersWithReason,
+        AdminCanEnableAndDisable = AdminsWithReason,
     }
 
     public enum RetiredAppType {
@@ -22,14 +28,18 @@ namespace ValneMex {
         BrowserChromeHostAutoDetect = -1,
         BrowserChromeDisabled       = 0,
         BrowserChromeEnabled        = 1,
-        BrowserChromeInstallInGuest = 2
+        BrowserChromeInstallInGuest = 2,
+        ChromeHostOrNative = BrowserChromeEnabled,
+        Uninitialized = BrowserChromeHostAutoDetect,
     }
 
     public enum BrowserFirefoxSupport {
         BrowserFirefoxHostAutoDetect = -1,
         BrowserFirefoxDisabled       = 0,
         BrowserFirefoxEnabled        = 1,     
-        BrowserFirefoxInstallInGuest = 2
+        BrowserFirefoxInstallInGuest = 2,
+        NativeHost = BrowserFirefoxEnabled,
+        Uninitialized = BrowserFirefoxHostAutoDetect,
     }
 
     public enum CredentialProtectionState {
@@ -100,6 +110,7 @@ namespace ValneMex {
     public enum SureSenseCancelScanMode {
         Admins,
         Users,
+        AdminOnly = Admins,
     }
 
     public enum SureSenseEnabledMode {
@@ -112,6 +123,7 @@ namespace ValneMex {
         Unknown,
         ContextMenuScan,
         DriveInsertionScan,
+        Quick = ContextMenuScan,
     }
 
     public enum SureSenseProperty {
@@ -119,6 +131,9 @@ namespace ValneMex {
         ExcludedProcesses,
         RestoredFiles,
         Logging,
+        WriterExcludedFolders = ExcludedPaths,
+        WriterExcludedProcesses = ExcludedProcesses,
+        LocalRestores = RestoredFiles,
     }
 
     public enum TrayStateType {

@@ -43,6 +43,13 @@ namespace ValneMex
 			Disabled,
 			Enabled,
 			EnabledWithStatusUpdates,
+			Main = Disabled,
+			InProcess = Disabled,
+			PollSMinProcess = Disabled,
+			BrowserMonitor = Disabled,
+			Non_UI = Enabled,
+			DashboardManaged = EnabledWithStatusUpdates,
+			OwnThread = EnabledWithStatusUpdates,
 		};
 		private PollThread mPolling;
 		private bool mStopped = false;

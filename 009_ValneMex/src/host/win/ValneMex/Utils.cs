@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 
 namespace ValneMex
 {
-    public class Utils
+    public partial class Utils
     {
         [System.Runtime.InteropServices.DllImport("Kernel32.dll", SetLastError = true,
                                                 CallingConvention = System.Runtime.InteropServices.CallingConvention.Winapi)]
@@ -501,7 +501,10 @@ namespace ValneMex
             SureClickOnly,
             SureSenseOnly,
             SureAccessOnly,
-            CredentialProtectionOnly
+            CredentialProtectionOnly,
+            ConsoleAbout = SureSenseOnly,
+            ProtectedApp = SureAccessOnly,
+            LineBreakHtml = CredentialProtectionOnly,
         }
 
         public static String GetAppPackSummary(AppPackSummaryType type)
@@ -1500,7 +1503,9 @@ namespace ValneMex
             AwaitingReboot,
             IncompatibleSureClickProducts,
             IncompatibleSureSenseProducts,
-            DisabledByPolicy
+            DisabledByPolicy,
+            NotLicensed = InvalidIdmLicense,
+            IncompatibleProduct = IncompatibleSureSenseProducts,
         };
 
         public enum DisabledReasonType

@@ -35,7 +35,11 @@ namespace ValneMex.Alerts {
             SureClick,
             SureSenseFile,
             SureSenseProcess,
-            CredentialProtection
+            CredentialProtection,
+            FileScanner = SureSenseFile,
+            File = SureSenseFile,
+            ProtectionEngine = SureSenseProcess,
+            Behavior = SureSenseProcess,
         }
 
         public SecurityAlert(string id, DateTime filetime, string timestamp, string appType, string alertType, string alertResponse,

@@ -928,7 +928,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
             if (mTrayMenuItemState != oldMenuItemState)
             {
                 EnableDisableMode mode = (EnableDisableMode)CppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole");
-                bool requireAdmin = mode == EnableDisableMode.AdminOnly ||
+                bool requireAdmin = mode == EnableDisableMode.Admins ||
                                     mode == EnableDisableMode.UserAndAdmin;
 
                 ContextMenuItem menuItem = ContextMenuItem.Create("sure-sense-enable-disable", SureSenseModuleInfo.Instance.SdkIdentifier)
@@ -1691,7 +1691,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
                     return;
                 }
 
-                bool requireAdmin = mode == EnableDisableMode.AdminOnly ||
+                bool requireAdmin = mode == EnableDisableMode.Admins ||
                                     mode == EnableDisableMode.UserAndAdmin;
 
                 if (requireAdmin && !Utils.IsAdmin() && !Utils.IsUacEnabled())

@@ -1075,7 +1075,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureClick
             }
 
             // Ensure user is allowed to disable
-            if (CppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole") == (int)EnableDisableMode.AdminOnly)
+            if (CppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole") == (int)EnableDisableMode.None)
             {
                 return false;
             }
@@ -1105,7 +1105,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureClick
                 EnableDisableMode allowDisableConfiguration = (EnableDisableMode)CppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole");
 
                 // If the "enable/disable" property doesn't allow this, bail out
-                if (allowDisableConfiguration == EnableDisableMode.AdminOnly)
+                if (allowDisableConfiguration == EnableDisableMode.None)
                 {
                     Log.Error("Configuration does not allow user to enable/disable");
                     return;
