@@ -1907,6 +1907,18 @@ namespace ValneMex.Properties {
             }
         }
         
+        public static string SureSenseUpgradeEula_ConfirmReject_Description {
+            get {
+                return ResourceManager.GetString("SureSenseUpgradeEula_ConfirmReject_Description", resourceCulture);
+            }
+        }
+        
+        public static string SureSenseUpgradeEula_Description {
+            get {
+                return ResourceManager.GetString("SureSenseUpgradeEula_Description", resourceCulture);
+            }
+        }
+        
         public static string Time_Days_Fmt {
             get {
                 return ResourceManager.GetString("Time_Days_Fmt", resourceCulture);
