@@ -798,19 +798,19 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
             {
                 // Unlicensed - click me to obtain license
                 newState = ApplicationHealth.Disabled;
-                Utils.GetDisabledReasonStrings(Utils.DisabledReason.NotLicensed, fullUpdate, out statusMessage, out statusHelp);
+                Utils.GetDisabledReasonStrings(Utils.DisabledReason.NotLicensed, fullUpdate, ref statusMessage, ref statusHelp);
             }
             else if (disabledForCriticalIncompatible)
             {
                 // Incompatible product - application will not work
                 newState = ApplicationHealth.Critical;
-                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, out statusMessage, out statusHelp);
+                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, ref statusMessage, ref statusHelp);
             }
             else if (disabledForIncompatible)
             {
                 // Overrideable incompatible product - application can be enabled, but user might want to disable
                 newState = ApplicationHealth.Disabled;
-                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, out statusMessage, out statusHelp);
+                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, ref statusMessage, ref statusHelp);
             }
             else if (!enabled)
             {
