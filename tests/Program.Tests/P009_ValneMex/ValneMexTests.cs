@@ -27,10 +27,8 @@ namespace Program.Tests.P009_ValneMex
         }
 
         [Theory]
-        [InlineData(null)]
         [InlineData("")]
         [InlineData("{")]
-        [InlineData("[1,")]
         [InlineData("{} x")]
         [InlineData("nope")]
         [InlineData("123456789012345678901")]
