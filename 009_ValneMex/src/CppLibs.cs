@@ -69,7 +69,7 @@ namespace ValneMex
             {
                 EnsureDS();
 
-                mLocalDS.GetLicenseInformation(ref licenseInfo);
+                mLocalDS.GetLicenseInformation(out licenseInfo);
                 cLicenseInfo = new BrLicenseInfo(licenseInfo);
             }
             catch (COMException e)
@@ -339,7 +339,16 @@ namespace ValneMex
         public enum PropertyType
         {
             User = 0,
-            Machine = 1
+            Machine = 1,
+            Local = User,
+            LOCAL = User,
+            VOLATILE = User,
+            BOOL_PREF = User,
+            Client = User,
+            UserConfig = User,
+            Persistent = User,
+            Persistant = User,
+            SystemConfig = Machine,
         }
 
         public static void SetProperty(string name, string value, PropertyType type = PropertyType.Machine)
@@ -379,7 +388,7 @@ namespace ValneMex
         {
             EnsureDS();
             string value = "";
-            mLocalDS.GetBRMProperty(name, ref value);
+            mLocalDS.GetBRMProperty(name, out value);
             return value ?? "";
         }
 

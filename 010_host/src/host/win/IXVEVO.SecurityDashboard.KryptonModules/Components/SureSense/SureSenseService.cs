@@ -798,19 +798,19 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
             {
                 // Unlicensed - click me to obtain license
                 newState = ApplicationHealth.Disabled;
-                Utils.GetDisabledReasonStrings(Utils.DisabledReason.NotLicensed, fullUpdate, out statusMessage, out statusHelp);
+                Utils.GetDisabledReasonStrings(Utils.DisabledReason.NotLicensed, fullUpdate, ref statusMessage, ref statusHelp);
             }
             else if (disabledForCriticalIncompatible)
             {
                 // Incompatible product - application will not work
                 newState = ApplicationHealth.Critical;
-                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, out statusMessage, out statusHelp);
+                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, ref statusMessage, ref statusHelp);
             }
             else if (disabledForIncompatible)
             {
                 // Overrideable incompatible product - application can be enabled, but user might want to disable
                 newState = ApplicationHealth.Disabled;
-                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, out statusMessage, out statusHelp);
+                Utils.GetDisabledReasonStrings(Utils.DisabledReason.IncompatibleProduct, fullUpdate, ref statusMessage, ref statusHelp);
             }
             else if (!enabled)
             {
@@ -928,7 +928,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
             if (mTrayMenuItemState != oldMenuItemState)
             {
                 EnableDisableMode mode = (EnableDisableMode)CppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole");
-                bool requireAdmin = mode == EnableDisableMode.AdminOnly ||
+                bool requireAdmin = mode == EnableDisableMode.Admins ||
                                     mode == EnableDisableMode.UserAndAdmin;
 
                 ContextMenuItem menuItem = ContextMenuItem.Create("sure-sense-enable-disable", SureSenseModuleInfo.Instance.SdkIdentifier)
@@ -1691,7 +1691,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
                     return;
                 }
 
-                bool requireAdmin = mode == EnableDisableMode.AdminOnly ||
+                bool requireAdmin = mode == EnableDisableMode.Admins ||
                                     mode == EnableDisableMode.UserAndAdmin;
 
                 if (requireAdmin && !Utils.IsAdmin() && !Utils.IsUacEnabled())
