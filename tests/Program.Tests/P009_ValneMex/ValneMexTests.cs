@@ -10,6 +10,8 @@ using Resources = ValneMex.Properties.Resources;
 
 namespace Program.Tests.P009_ValneMex
 {
+    using Utils = ValneMex.Utils; // the test project also references 006's namespace Utils
+
     public class P009JsonAndFlagsTests
     {
         [Fact]
