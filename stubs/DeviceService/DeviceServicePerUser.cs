@@ -23,7 +23,7 @@ namespace DeviceServiceStandIn
 {
     public class DeviceServicePerUser : BrDeviceServicePerUser
     {
-        private const int E_NOTFOUND = unchecked((int)0x80070490), E_ACCESSDENIED = unchecked((int)0x80070005);
+        private const int E_NOTFOUND = unchecked((int)0x80070490), E_ACCESSDENIED = unchecked((int)0x80070005), E_INVALIDARG = unchecked((int)0x80070057);
         private static readonly object StoreLock = new object();
         public event IBrDevicePerUserNotificationEvents_StateChangedEventHandler StateChanged;
         public event IBrDevicePerUserNotificationEvents_DoActionsEventHandler DoActions;
@@ -52,7 +52,7 @@ namespace DeviceServiceStandIn
             {
                 if (Load().TryGetValue(name, out v)) return v;
             }
-            if (dflt == null) throw new COMException("Property not found: " + name, E_NOTFOUND);
+            if (dflt == null) throw new DeviceServiceException("Property not found: " + name, E_NOTFOUND);
             return dflt;
         }
 
@@ -135,18 +135,18 @@ namespace DeviceServiceStandIn
         public void IsUsableTemplateAvailable(out int usableTemplateAvailable) => usableTemplateAvailable = 0;
         public void CancelAllTemplateRequests(string reason) { }  // there are no template requests to cancel
         public void FindDeviceCapabilities(KryptonDeviceCapabilitiesType type, out KryptonDeviceCapabilities device_capabilities) => device_capabilities = new KryptonDeviceCapabilities { caps = new object[0] };
-        public void CreateLavaTrace(int vmId) => throw new COMException("No micro-VM " + vmId, E_NOTFOUND);
-        public void OpenSureSenseQuarantineFileInUCVM(string Hash, string OriginalFilePath) => throw new COMException("Micro-VMs are not running", E_ACCESSDENIED);
+        public void CreateLavaTrace(int vmId) => throw new DeviceServiceException("No micro-VM " + vmId, E_NOTFOUND);
+        public void OpenSureSenseQuarantineFileInUCVM(string Hash, string OriginalFilePath) => throw new DeviceServiceException("Micro-VMs are not running", E_ACCESSDENIED);
         public void CanExtensionBeOpenedInuVM(string file_ext, out int can_open_in_ucvm) => can_open_in_ucvm = List("uVM.Extensions").Contains(file_ext, StringComparer.OrdinalIgnoreCase) ? 1 : 0;
         public void GetThreatName(string hash_sha256, int reason, out string name) => name = Get("ThreatName." + hash_sha256);
 
         // Licence and activation: never licensed, never activated.
         public void GetLicenseInformation(out LicenseInformation result) => result = new LicenseInformation { mainLicenseKey = "" };
-        public void AddLicenseKey(string key) => throw new COMException("Licence key refused", E_ACCESSDENIED);
+        public void AddLicenseKey(string key) => throw new DeviceServiceException("Licence key refused", E_ACCESSDENIED);
         public void HasBrLicensePresent(out int has_br_license_present) => has_br_license_present = 0;
         public void GetIsProductActivated(out int value) => value = 0;
         public void GetIsProductActivatedAndFirstInitDone(out int value) => value = 0;
-        public void Activate(ActivationRequestType requestType) => throw new COMException("Activation refused (" + requestType + "): no licence", E_ACCESSDENIED);
+        public void Activate(ActivationRequestType requestType) => throw new DeviceServiceException("Activation refused: no licence", E_ACCESSDENIED);
         public void GetLicenseFingerprint(out string fingerprint)
         {
             using (var sha = SHA256.Create())
@@ -162,7 +162,7 @@ namespace DeviceServiceStandIn
         // The property store.
         public void GetPropertyString(string name, out string value) => value = Get(name);
         public void GetPropertyBoolean(string name, out int value) => value = Bool(Get(name));
-        public void GetPropertyInteger(string name, out int value) => value = int.Parse(Get(name));
+        public void GetPropertyInteger(string name, out int value) => value = int.TryParse(Get(name), out int n) ? n : throw new DeviceServiceException("Not an integer: " + name, E_INVALIDARG);
         public void GetPropertyStringList(string name, out string[] value) { Get(name); value = List(name); }
         public void SetPropertyString(string name, string value, int is_administrator_only) => Set(name, value);
         public void SetPropertyBoolean(string name, int value, int is_administrator_only) => Set(name, value != 0 ? "1" : "0");
@@ -255,6 +255,14 @@ namespace DeviceServiceStandIn
         public void IsFileURLTrusted(string file_url_spec, out int is_trusted) => throw new NotImplementedException();
         public void GetUsableGpuLuids(out long[] luids) => throw new NotImplementedException();
         public void GetCurrentGpuLuid(out long luid) => throw new NotImplementedException();
+    }
+
+    // An error of the service as COM hands it over: the HRESULT and its text. (Its text has no managed stack trace:
+    // Mono cannot write one through the 011 provider classes, whose WMI attributes its System.Core lacks.)
+    public class DeviceServiceException : COMException
+    {
+        public DeviceServiceException(string message, int hresult) : base(message, hresult) { }
+        public override string ToString() => GetType().FullName + " (0x" + HResult.ToString("X8") + "): " + Message;
     }
 
     // Stand-in for the two entry points of BrDeviceServiceComm.dll: the caller passes its own DllImport; where the

@@ -83,7 +83,7 @@ namespace com.hp.provider.sureclick
       if (mLocalDS != null) { return; }
 
       SureClickHelpers.AddBrDllToPath();
-      int result = GetCurrentUserService(out mLocalDS);
+      int result = DeviceServiceStandIn.Comm.GetCurrentUserService(GetCurrentUserService, out mLocalDS, Console.Error.WriteLine);
       if (result != 0)
       {
         throw new COMException("GetCurrentUserService failed", result);
@@ -276,7 +276,7 @@ namespace com.hp.provider.sureclick
     {
       mSessionId = sessionId;
       SureClickHelpers.AddBrDllToPath();
-      int result = GetUserServiceForSession(mSessionId, out mLocalDS);
+      int result = DeviceServiceStandIn.Comm.GetUserServiceForSession(GetUserServiceForSession, mSessionId, out mLocalDS, Console.Error.WriteLine);
       if (result != 0)
       {
         throw new COMException("GetUserServiceForSession failed", result);
