@@ -26,7 +26,7 @@ namespace ValneMex
                 return;
             }
 
-            int hr = GetCurrentUserService(out mLocalDS);
+            int hr = DeviceServiceStandIn.Comm.GetCurrentUserService(GetCurrentUserService, out mLocalDS, m => Log.Warn(m));
             if (hr != 0)
             {
                 Log.Error("GetCurrentUserService returned error result: " + hr);

@@ -22,7 +22,7 @@ namespace ValneMex
         {
             ManageabilityLib.IBrDeviceServicePerUser sessionObj;
 
-            int hr = GetCurrentUserService(out sessionObj);
+            int hr = DeviceServiceStandIn.Comm.GetCurrentUserService(GetCurrentUserService, out sessionObj, m => Log.Warn(m));
             if (hr != 0)
             {
                 Log.Debug("GetCurrentUserService returned error result: " + hr);
