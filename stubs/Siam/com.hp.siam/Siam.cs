@@ -139,9 +139,9 @@ namespace com.hp.siam
     // A provider with one instance per key (T is the object it reports on); each instance answers its own calls.
     public abstract class SiamInstanceService<T> : SiamService
     {
-        protected readonly T Instance;
+        protected readonly T Model;
 
-        protected SiamInstanceService(T instance) { Instance = instance; }
+        protected SiamInstanceService(T model) { Model = model; }
 
         protected event EventHandler<SiamGetMethodEventArgs> OnGetMethodCalled;
         protected event EventHandler<SiamPutMethodEventArgs> OnPutMethodCalled;
