@@ -19,6 +19,11 @@ namespace Program.Tests.P011_vSentry
         private string Store => Path.Combine(dir, "store.txt");
         private string Events => Path.Combine(dir, @"Bralara\vSentry\BrMVData\Security\Events");
 
+        static SureClickProviderTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "p011-registry-" + Guid.NewGuid()));
+        }
+
         public SureClickProviderTests()
         {
             File.WriteAllLines(Store, new[] { "vSentry.Enabled=1", "Isolation.Passive=1", "CloudUploadEnabled=0", "vSentry.AllowDisableFromConsole=1", "LogLevel=10", "User.LocalAppData=" + dir });
