@@ -538,6 +538,15 @@ namespace ManageabilityLib {
         VMBasicStateSuspended = 6,
         VMBasicStateAborted = 7,
         VMBasicStateDestroyed = 8,
+        VM_BASIC_STATE_INIT = VMBasicStateInit,
+        VM_BASIC_STATE_RUNNING = VMBasicStateRunning,
+        VM_BASIC_STATE_LOW_PRIORITY = VMBasicStateRunningLowPriority,
+        VM_BASIC_STATE_THROTTLING = VMBasicStateRunningCPUThrottling,
+        VM_BASIC_STATE_PAUSED = VMBasicStatePaused,
+        VM_BASIC_STATE_SUSPENDED = VMBasicStateSuspended,
+        VM_BASIC_STATE_ABORTED = VMBasicStateAborted,
+        VM_BASIC_STATE_DESTROYED = VMBasicStateDestroyed,
+        Running = VMBasicStateRunning,
     }
 
     public enum VMDetailState {
@@ -559,6 +568,10 @@ namespace ManageabilityLib {
         VMDetailStateDeletedSuspended = 15,
         VMDetailStatePreDestroyed = 16,
         VMDetailStateDestroyed = 17,
+        // states 005 (BellaLia) tests for; not in this type library, appended after the last
+        VMDetailStateReverting = 18,
+        VMDetailStateAppContainerUpdate = 19,
+        VMDetailStateStopping = 20,
     }
 
     public enum VMPOOL_STATE {

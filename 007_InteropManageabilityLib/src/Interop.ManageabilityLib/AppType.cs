@@ -14,6 +14,15 @@ namespace ManageabilityLib
         AppTypeDownload,
         AppTypeUntrustedExecutable,
         AppTypeExternal,
-        AppTypeLava
+        AppTypeLava,
+        // the names 005 (BellaLia) uses
+        APP_TYPE_DOCUMENT = AppTypeUntrustedDoc,
+        APP_TYPE_PREVIEW = AppTypeUntrustedPreview,
+        APP_TYPE_EXTERNAL = AppTypeUntrustedExecutable,
+        APP_TYPE_SYS_FIREFOX = AppTypeBrowserFirefox,
+        APP_TYPE_SYS_BRIST = AppTypeBrowserChrome,
+        APP_TYPE_ETRUST_DOWNLOAD_WINDOW = AppTypeDownload,
+        APP_TYPE_POOR_MANS_TERMINAL = AppTypeExternal,
+        APP_TYPE_BIGFOOT_LAUNCHER = AppTypeLava,
     }
 }
