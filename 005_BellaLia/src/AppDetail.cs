@@ -358,7 +358,7 @@ namespace BellaLia
                         Location = ".zip";
                         extension = ".zip";
 
-                        AppType app = AppType.GetAppType(extension);
+                        ExtensionAppType app = ExtensionAppType.GetAppType(extension);
                         AppIcon = app.Icon;
                         Application = app.Name;
                     }
@@ -376,7 +376,7 @@ namespace BellaLia
                     LocationLabel = Properties.Resources.LabelFileName;
                     Application = Properties.Resources.ApplicationPreview;
 
-                    AppType app = AppType.GetAppType(extension);
+                    ExtensionAppType app = ExtensionAppType.GetAppType(extension);
                     AppIcon = app != null ? app.Icon : null;
                     break;
                 }
@@ -516,13 +516,13 @@ namespace BellaLia
     /// <summary>
     /// Used for caching the icon for an application extension.
     /// </summary>
-    class AppType
+    class ExtensionAppType
     {
-        private static Dictionary<string, AppType> mAppTypes = new Dictionary<string, AppType>();
+        private static Dictionary<string, ExtensionAppType> mAppTypes = new Dictionary<string, ExtensionAppType>();
         public BitmapSource Icon { get; set; }
         public string Name { get; set; }
 
-        public static AppType GetAppType(string extension)
+        public static ExtensionAppType GetAppType(string extension)
         {
             if (String.IsNullOrEmpty(extension))
             {
@@ -534,7 +534,7 @@ namespace BellaLia
                 return mAppTypes[extension];
             }
 
-            AppType type = new AppType()
+            ExtensionAppType type = new ExtensionAppType()
             {
                 Icon = IconHelper.GetAppIconForExtension(extension, true),
                 Name = IconHelper.GetAppNameForExtension(extension)

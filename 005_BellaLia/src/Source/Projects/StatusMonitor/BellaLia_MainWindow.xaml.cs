@@ -418,7 +418,7 @@ namespace BellaLia
 		#region Service and Mode handling
 		bool HasActiveDebugKey ()
 		{
-			LicenseInformation licenseInformation = CppLibs.GetLicenseInformation ();
+			BrLicenseInfo licenseInformation = CppLibs.GetLicenseInformation ();
 			return licenseInformation.DeveloperKeyLicensed;
 		}
 

@@ -327,7 +327,7 @@ namespace BellaLia
             BasicState = info.BasicState;
             DetailState = info.DetailState;
             State = info.DetailState.ToString().Replace("VMDetailState", "");
-            ShowThumbnail = !info.IsIdle && !info.Suspicious && ActiveType != 0 && info.DetailState != VMDetailState.VMReverting && info.DetailState != VMDetailState.VMAppContainerUpdate && info.DetailState != VMDetailState.VMStopping;
+            ShowThumbnail = !info.IsIdle && !info.Suspicious && ActiveType != 0 && info.DetailState != VMDetailState.VMDetailStateReverting && info.DetailState != VMDetailState.VMDetailStateAppContainerUpdate && info.DetailState != VMDetailState.VMDetailStateStopping;
 
             UpTime = UpTimeString(info.IsIdle, info.FirstActivationTimeSpan);
 
@@ -375,7 +375,7 @@ namespace BellaLia
             {
                 AppIds = Apps.Select(app => app.AppId);
                 ShowAppIds = string.Join(", ", AppIds.Select(id => id.ToString()).ToArray());
-                TabCount = Apps.Count(app => app.AppId != 0 && (app.Type == AppType.WebBrowserTab || app.Type == AppType.ShellBrowserTab || app.Type == AppType.InternetExplorerTab));
+                TabCount = Apps.Count(app => app.AppId != 0 && (app.Type == AppType.AppTypeBrowserChrome || app.Type == AppType.AppTypeBrowserFirefox));
                 var activeApp = Apps.FirstOrDefault(app => app.AppId == ActiveAppId) ?? Apps.FirstOrDefault(); // default to first
                 if (activeApp != null)
                 {
@@ -437,10 +437,10 @@ namespace BellaLia
             var inprivnet = false;
             switch (netstat)
             {
-                case BralaraNetworkContainmentType.BR_CONTAIN_NETSTAT_INTERNET: innet = true; break;
-                case BralaraNetworkContainmentType.BR_CONTAIN_NETSTAT_INTERNET_SECURE: innet = insecnet = true; break;
-                case BralaraNetworkContainmentType.BR_CONTAIN_NETSTAT_INTERNET_INTRANET: innet = inprivnet = true; break;
-                case BralaraNetworkContainmentType.BR_CONTAIN_NETSTAT_UNKNOWN: show = false; break;
+                case BralaraNetworkContainmentType.BrCTMT_LOW_VALUE: innet = true; break;
+                case BralaraNetworkContainmentType.BrCTMT_HIGH_VALUE: innet = insecnet = true; break;
+                case BralaraNetworkContainmentType.BrCTMT_INTRANET: case BralaraNetworkContainmentType.BrCTMT_NETWORK_UNLIMITED: innet = inprivnet = true; break;
+                case BralaraNetworkContainmentType.BrCTMT_VM_NOT_RUNNING: show = false; break;
             }
             NetworkStatusCode = netstat;
             Internet(show, innet);
