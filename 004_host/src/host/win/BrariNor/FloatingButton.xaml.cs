@@ -24,6 +24,7 @@ namespace BrariNor
         public FloatingButton(IntPtr owner, uint appid)
         {
             InitializeComponent();
+            this.menuPopup.CustomPopupPlacementCallback = this.menuPopup_CustomPlacementCallback;
 
             this.mOwner = owner;
             this.AppId = appid;
