@@ -19,9 +19,10 @@ namespace WeldeLio
             {
                 return new BrChannel();
             }
-            catch(Exception)
+            catch(Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
             {
-                throw;
+                LogUtils.LogWarning($"The host service's channel cannot be loaded, using DummyBrChannel: {e.Message}");
+                return new DummyBrChannel();
             }
         }
 

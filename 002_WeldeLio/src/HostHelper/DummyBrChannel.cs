@@ -11,7 +11,7 @@ namespace WeldeLio
 
         public void HandleBrowserExtensionRequest(string jsonRequest, out string jsonResponse)
         {
-            jsonResponse = "";
+            throw new System.Runtime.InteropServices.COMException("IBralaraChannel.HandlePhishingRequest call returned no response");
         }
 
         public void HandleBrowserExtensionNotification(string jsonEvent)

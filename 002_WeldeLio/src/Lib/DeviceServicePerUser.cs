@@ -27,9 +27,10 @@ namespace WeldeLio
                 }
                 return new DeviceServicePerUser(service);
             }
-            catch (Exception)
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
             {
-                throw;
+                Utils.LogUtils.LogWarning($"The device service cannot be loaded, using DummyDeviceServicePerUser: {e.Message}");
+                return new DummyDeviceServicePerUser();
             } 
         }
 

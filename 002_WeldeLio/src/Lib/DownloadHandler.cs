@@ -39,7 +39,7 @@ namespace WeldeLio
             catch (Exception e)
             {
                 LogUtils.LogException(e);
-                MainThreadDispatcher.BeginInvoke((Action)(() =>
+                MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                 {
                     const string description = "IBrDeviceServicePerUser.BrowserDownloadCreated call failed";
                     Writer.WriteMessage(new HelperErrorV1Message(ChragError.TrustDownloadFailed, description));
@@ -69,7 +69,7 @@ namespace WeldeLio
                 catch (Exception e)
                 {
                     LogUtils.LogException(e);
-                    MainThreadDispatcher.BeginInvoke((Action)(() =>
+                    MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                     {
                         const string description = "IBrDeviceServicePerUser.BrowserDownloadComplete call failed";
                         Writer.WriteMessage(new HelperErrorV1Message(ChragError.TrustDownloadFailed, description));

@@ -41,7 +41,7 @@ namespace WeldeLio
 
         private void RunOnMainThread(Action action)
         {
-            MainThreadDispatcher.BeginInvoke(action);
+            MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         private void RunOnReaderThread(Action action)

@@ -44,7 +44,7 @@ namespace WeldeLio
 
                 try
                 {
-                    Dispatcher.Run();
+                    Dispatcher.PushFrame(new DispatcherFrame());
                 }
                 finally
                 {
@@ -87,7 +87,7 @@ namespace WeldeLio
 
         public void RunOnThread(Action action)
         {
-            WorkerThreadDispatcher.BeginInvoke(action);
+            WorkerThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         // IDisposable
@@ -98,7 +98,7 @@ namespace WeldeLio
         /// </summary>
         public void Dispose()
         {
-            WorkerThreadDispatcher.InvokeShutdown();
+            WorkerThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(WorkerThreadDispatcher.InvokeShutdown));
             WaitForCondition(() => WorkerThreadStopped);
             // Once the dispatcher is shut down, join the thread
             WorkerThread.Join();

@@ -425,7 +425,7 @@ namespace WeldeLio
                         blockedPageLearnMoreUrl,
                         secureBrowserRedirectTrustedSites,
                         hpDBProStatus,
-                        defaultScrubSettings: emptyDefaultScrubSettingsMap,
+                        linkProtectionServiceConsumers: emptyDefaultScrubSettingsMap,
                         closeLaunchedPageTabs,
                         productType,
                         intranetSites,
@@ -449,7 +449,7 @@ namespace WeldeLio
                         blockedPageLearnMoreUrl,
                         secureBrowserRedirectTrustedSites,
                         hpDBProStatus,
-                        defaultScrubSettings: emptyDefaultScrubSettingsMap,
+                        linkProtectionServiceConsumers: emptyDefaultScrubSettingsMap,
                         closeLaunchedPageTabs,
                         productType,
                         intranetSites);
@@ -472,7 +472,7 @@ namespace WeldeLio
                         blockedPageLearnMoreUrl,
                         secureBrowserRedirectTrustedSites,
                         hpDBProStatus,
-                        defaultScrubSettings: emptyDefaultScrubSettingsMap,
+                        linkProtectionServiceConsumers: emptyDefaultScrubSettingsMap,
                         closeLaunchedPageTabs,
                         productType,
                         intranetSites);
@@ -495,7 +495,7 @@ namespace WeldeLio
                         blockedPageLearnMoreUrl,
                         secureBrowserRedirectTrustedSites,
                         hpDBProStatus,
-                        defaultScrubSettings: emptyDefaultScrubSettingsMap,
+                        linkProtectionServiceConsumers: emptyDefaultScrubSettingsMap,
                         closeLaunchedPageTabs,
                         productType);
                 }
@@ -519,7 +519,7 @@ namespace WeldeLio
                         IsThreatCloudInfobarDismissed,
                         secureBrowserRedirectTrustedSites,
                         hpDBProStatus,
-                        defaultScrubSettings: emptyDefaultScrubSettingsMap,
+                        linkProtectionServiceConsumers: emptyDefaultScrubSettingsMap,
                         closeLaunchedPageTabs);
                 }
                 else if (Protocol.IsMessageTypeSupported(Message.Types.ConfigChangedV15, Writer.NegotiatedVersion))
@@ -542,7 +542,7 @@ namespace WeldeLio
                         IsThreatCloudInfobarDismissed,
                         secureBrowserRedirectTrustedSites,
                         hpDBProStatus,
-                        defaultScrubSettings: emptyDefaultScrubSettingsMap);
+                        linkProtectionServiceConsumers: emptyDefaultScrubSettingsMap);
                 }
                 else if (Protocol.IsMessageTypeSupported(Message.Types.ConfigChangedV14, Writer.NegotiatedVersion))
                 {

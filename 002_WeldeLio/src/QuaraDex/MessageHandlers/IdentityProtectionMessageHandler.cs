@@ -183,7 +183,7 @@ namespace WeldeLio
                 {
                     string beaResponse;
                     this.Channel.HandleBrowserExtensionRequest(request.EncodeBEAMessage(this.BrowserInfo.Browser).ToString(), out beaResponse);
-                    this.MainThreadDispatcher.BeginInvoke(new Action(() =>
+                    this.MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         try
                         {
@@ -197,20 +197,20 @@ namespace WeldeLio
                             new AnalyseWebsiteScreenshotResponseV31Message(
                                     messageId,
                                     AnalyseWebsiteScreenshotResponseV31Message.AnalysisResult.Failure,
-                                    request.Url));
+                                    request.Url, new BrandLogo[0]));
                         }
                     }));
                 }
                 catch (COMException e)
                 {
-                    this.MainThreadDispatcher.BeginInvoke(new Action(() =>
+                    this.MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         LogUtils.LogError($"Call to IBralaraChannel to analyse screenshot failed with error code {e.ErrorCode}");
                         this.Writer.WriteMessage(
                             new AnalyseWebsiteScreenshotResponseV31Message(
                                 messageId,
                                 AnalyseWebsiteScreenshotResponseV31Message.AnalysisResult.Failure,
-                                request.Url));
+                                request.Url, new BrandLogo[0]));
                     }));
                 }
             });

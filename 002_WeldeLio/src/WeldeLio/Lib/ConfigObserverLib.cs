@@ -20,7 +20,7 @@ namespace WeldeLio
         
         private void RaiseConfigUpdatedEvent(IEnumerable<String> ids)
         {
-            MainThreadDispatcher.BeginInvoke((Action)(() =>
+            MainThreadDispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
             {
                 OnUpdatedId?.Invoke(ids);
             }));
@@ -124,7 +124,7 @@ namespace WeldeLio
         // Getters
         public Utils.Optional<int> GetIntProperty(String name)
         {
-            return TryGetProperty(() =>
+            return TryGetProperty<int>(() =>
             {
                 int result;
                 int ret = ConfigObserverLibNative.COL_GetIntConfig(this.context, name, out result);
@@ -160,7 +160,7 @@ namespace WeldeLio
 
         public Utils.Optional<bool> GetBoolProperty(String name)
         {
-            return TryGetProperty(() =>
+            return TryGetProperty<bool>(() =>
             {
                 int result;
                 int ret = ConfigObserverLibNative.COL_GetBoolConfig(this.context, name, out result);
@@ -175,7 +175,7 @@ namespace WeldeLio
 
         public Utils.Optional<String> GetStringProperty(String name)
         {
-            return TryGetProperty(() =>
+            return TryGetProperty<String>(() =>
             {
                 IntPtr allocatedStr = IntPtr.Zero;
                 try
@@ -202,7 +202,7 @@ namespace WeldeLio
 
         public Utils.Optional<String[]> GetStringListProperty(String name)
         {
-            return TryGetProperty(() =>
+            return TryGetProperty<String[]>(() =>
             {
                 IntPtr allocatedArray = IntPtr.Zero;
                 try
