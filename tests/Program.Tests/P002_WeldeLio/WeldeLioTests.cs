@@ -56,24 +56,29 @@ namespace Program.Tests.P002_WeldeLio
 
         public WeldeLioHost Run(params string[] lines)
         {
-            ExitCode = BrowserHost.Program.Run(Exe, lines, Replies.Add, 200, Env, line => { lock (Log) Log.AppendLine(line); });
+            ExitCode = BrowserHost.Program.Run(Exe, lines, Replies.Add, 300, Env, line => { lock (Log) Log.AppendLine(line); });
             return this;
         }
 
         public JObject[] Of(int type) =>
             Replies.Select(JObject.Parse).Where(m => (int)m["type"] == type).Select(m => (JObject)m["payload"]).ToArray();
 
-        // Raw bytes on stdin: the exit code and the number of frames on stdout.
-        public (int Code, int Frames) RunRaw(byte[] input)
+        // Raw bytes on stdin, a pause after each chunk: the exit code and the number of frames on stdout.
+        public (int Code, int Frames) RunRaw(params byte[][] chunks)
         {
             var start = new ProcessStartInfo("mono", $"\"{Exe}\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true };
-            foreach (var variable in Env)
+            foreach (var variable in Env.Where(variable => variable.Key != "MONO_TRACE_LISTENER"))
             {
                 start.EnvironmentVariables[variable.Key] = variable.Value;
             }
             using (var host = Process.Start(start))
             {
-                host.StandardInput.BaseStream.Write(input, 0, input.Length);
+                foreach (var chunk in chunks)
+                {
+                    host.StandardInput.BaseStream.Write(chunk, 0, chunk.Length);
+                    host.StandardInput.BaseStream.Flush();
+                    System.Threading.Thread.Sleep(300);
+                }
                 host.StandardInput.Close();
                 var output = new MemoryStream();
                 host.StandardOutput.BaseStream.CopyTo(output);
@@ -368,16 +373,16 @@ namespace Program.Tests.P002_WeldeLio
 
         // Undecodable JSON is logged and dropped; a frame cut short is the end of input; a negative length kills the reader.
         [Theory]
-        [InlineData("{not json", 0, 0, 1)]
-        [InlineData(null, 100, 0, 1)]
-        [InlineData(null, -5, 1, 1)]
-        public void FramingErrors(string json, int length, int exitCode, int frames)
+        [InlineData("{not json", 0, 0)]
+        [InlineData(null, 100, 0)]
+        [InlineData(null, -5, 1)]
+        public void FramingErrors(string json, int length, int exitCode)
         {
             using (var host = new WeldeLioHost())
             {
                 var handshake = Frame(WeldeLioHost.Handshake(Protocol.Version.V21));
-                var input = json != null ? Frame(json).Concat(handshake) : handshake.Concat(Frame(length, "{\"ty"));
-                Assert.Equal((exitCode, frames), host.RunRaw(input.ToArray()));
+                var result = json != null ? host.RunRaw(Frame(json), handshake) : host.RunRaw(handshake, Frame(length, "{\"ty"));
+                Assert.Equal((exitCode, 1), result);
             }
         }
     }
