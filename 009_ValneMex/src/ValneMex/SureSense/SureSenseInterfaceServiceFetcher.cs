@@ -10,7 +10,7 @@ namespace ValneMex
 	{
 		private OnServiceFetched mCallback = null;
 		static bool mSuppressErrorLogging = false;
-		public delegate void OnServiceFetched (SureSenseInterfaceClass service);
+		public delegate void OnServiceFetched (ISureSenseInterface service);
 		
 		[DllImport("SoldaTo.dll", CallingConvention = CallingConvention.StdCall)]
 		static extern int GetSureSenseInterface(bool suppressLogging, out ISureSenseInterface s);
@@ -20,7 +20,7 @@ namespace ValneMex
 			mCallback = callback;
 		}
 		
-		public static SureSenseInterfaceClass QuerySureSenseInterfaceCOM()
+		public static ISureSenseInterface QuerySureSenseInterfaceCOM()
 		{
 			// If this fails too many times, it could be bad: it indicates something not working on the system, and we don't want to flood the logs
 			int hr = GetSureSenseInterface(mSuppressErrorLogging, out var unk);
@@ -35,14 +35,14 @@ namespace ValneMex
 			}
 
 			mSuppressErrorLogging = false;
-			return unk as SureSenseInterfaceClass;
+			return unk as ISureSenseInterface;
 		}
 		
 		public bool FetchSureSenseService()
 		{
 			try
 			{
-				SureSenseInterfaceClass c = QuerySureSenseInterfaceCOM();
+				ISureSenseInterface c = QuerySureSenseInterfaceCOM();
 				if (c != null)
 				{
 					Log.Verbose("Service fetched successfully");
