@@ -382,7 +382,7 @@ namespace ValneMex
             }
         }
 
-        public static string SplitStringLines(string str)
+        public static string SplitStringLines(this string str)
         {
             const string openTag = "<br/>";
 

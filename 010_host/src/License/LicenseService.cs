@@ -89,10 +89,10 @@ internal class LicenseService : ILicenseService, IStartWhenHostReady
                 var quickActionThresholdDays =
                     Utils.GetLicenseThresholdDays(Utils.ReadAgentStateString("IdM.LicenseReminderThresholds"));
                 Log.Verbose(
-                    $"ExpiringToastThresholdDays={string.Join(',', expireToastThresholdDays)}, " +
+                    $"ExpiringToastThresholdDays={string.Join(",", expireToastThresholdDays)}, " +
                     $"GraceToastIntervalDays={graceToastIntervalDays}, " +
                     $"ExpiredToastIntervalDays={expiredToastIntervalDays}, " +
-                    $"QuickActionThresholdDays={string.Join(',', quickActionThresholdDays)}");
+                    $"QuickActionThresholdDays={string.Join(",", quickActionThresholdDays)}");
 
                 var enableAdmin = !licenseState.CanShowRenew;
                 var enableWithoutLicense = licenseState.IsDefaultWpseTenant && AgentVersionSupportsEnterKey();

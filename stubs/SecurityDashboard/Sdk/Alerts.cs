@@ -2,6 +2,7 @@
 // alert list, and the view model the dashboard builds for each alert type.
 using System;
 using System.Collections.Generic;
+using System.Windows.Media;
 using IXVEVO.Honeycomb.Sdk.Win10.Identifiers;
 
 namespace IXVEVO.SecurityDashboard.Sdk.Services.Alerts
@@ -23,13 +24,13 @@ namespace IXVEVO.SecurityDashboard.Sdk.Services.Alerts
 
     public sealed class AlertSource
     {
-        public AlertSource(string icon, string name)
+        public AlertSource(ImageSource icon, string name)
         {
             Icon = icon;
             Name = name;
         }
 
-        public string Icon { get; }
+        public ImageSource Icon { get; }
 
         public string Name { get; }
     }

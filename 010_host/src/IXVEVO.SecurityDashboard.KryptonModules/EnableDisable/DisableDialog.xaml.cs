@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Media.Imaging;
 using ValneMex;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using ThemeHelper = IXVEVO.SecurityDashboard.Sdk.Modules.ThemeHelper;
 
 namespace IXVEVO.SecurityDashboard.KryptonModules.EnableDisable
 {

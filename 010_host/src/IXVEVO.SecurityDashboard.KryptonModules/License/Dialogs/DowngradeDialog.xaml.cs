@@ -10,7 +10,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.License.Dialogs
         public DowngradeDialog()
         {
             InitializeComponent();
-            DowngradeText.Text = Helpers.SplitStringLines(Resources.Resources.DowngradeDialog_Text);
+            DowngradeText.Text = Helpers.SplitStringLines(KryptonModules.Resources.Resources.DowngradeDialog_Text);
         }
 
         #endregion Constructor

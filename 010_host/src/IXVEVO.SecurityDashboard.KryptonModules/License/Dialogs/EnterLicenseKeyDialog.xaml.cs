@@ -30,7 +30,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.License.Dialogs
             var warningIconUri = useDarkTheme ? "pack://application:,,,/IXVEVO.SecurityDashboard.KryptonModules.honeycomb;component/Images/Modal_warning_HC.png" : "pack://application:,,,/IXVEVO.SecurityDashboard.KryptonModules.honeycomb;component/Images/Modal_warning.png";
             WarningIcon.Source = new BitmapImage(new Uri(warningIconUri));
 
-            var portalLinkText = Helpers.SplitStringContainingHyperlink(Resources.Resources.EnterLicenseKeyDialog_PortalLink);
+            var portalLinkText = Helpers.SplitStringContainingHyperlink(KryptonModules.Resources.Resources.EnterLicenseKeyDialog_PortalLink);
             PortalLinkPrefix.Text = portalLinkText[0];
             PortalLinkHyperlink.Text = portalLinkText[1];
             PortalLinkSuffix.Text = portalLinkText[2];
@@ -107,34 +107,34 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.License.Dialogs
             {
                 case AgentInterface.ApplyLicenseOutcome.Success:
                     {
-                        var result = Resources.Resources.EnterLicenseKeyDialog_Result_Success;
+                        var result = KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_Success;
                         Utils.GetLicenseDays(out var foreverLicense, out var remainingDays, out var gracePeriodDays);
                         if (!foreverLicense)
                         {
                             var expiryDate = DateTime.Today.AddDays(remainingDays);
                             result += Environment.NewLine;
-                            result += string.Format(Resources.Resources.EnterLicenseKeyDialog_Result_SuccessExpiryDate, expiryDate.ToString("d"));
+                            result += string.Format(KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_SuccessExpiryDate, expiryDate.ToString("d"));
                         }
                         return result;
                     }
 
-                case AgentInterface.ApplyLicenseOutcome.AwaitingActivate: return Resources.Resources.EnterLicenseKeyDialog_Result_AwaitingActivate;
-                case AgentInterface.ApplyLicenseOutcome.Timeout: return Resources.Resources.EnterLicenseKeyDialog_Result_Timeout;
-                case AgentInterface.ApplyLicenseOutcome.UnexpectedError: return Resources.Resources.EnterLicenseKeyDialog_Result_UnexpectedError;
-                case AgentInterface.ApplyLicenseOutcome.HttpRequestFailed: return Resources.Resources.EnterLicenseKeyDialog_Result_HttpRequestFailed;
+                case AgentInterface.ApplyLicenseOutcome.AwaitingActivate: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_AwaitingActivate;
+                case AgentInterface.ApplyLicenseOutcome.Timeout: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_Timeout;
+                case AgentInterface.ApplyLicenseOutcome.UnexpectedError: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_UnexpectedError;
+                case AgentInterface.ApplyLicenseOutcome.HttpRequestFailed: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_HttpRequestFailed;
                 case AgentInterface.ApplyLicenseOutcome.InvalidRequest:
                 case AgentInterface.ApplyLicenseOutcome.LicenseAssignmentFailed:
                 case AgentInterface.ApplyLicenseOutcome.DeviceNotFound:
                 case AgentInterface.ApplyLicenseOutcome.RegistrationRequired:
                 case AgentInterface.ApplyLicenseOutcome.NoLicense:
                 case AgentInterface.ApplyLicenseOutcome.ServerError:
-                    return Resources.Resources.EnterLicenseKeyDialog_Result_LicenseAssignmentFailed;
+                    return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_LicenseAssignmentFailed;
 
-                case AgentInterface.ApplyLicenseOutcome.NotEligible: return Resources.Resources.EnterLicenseKeyDialog_Result_NotEligible;
-                case AgentInterface.ApplyLicenseOutcome.LicenseInUse: return Resources.Resources.EnterLicenseKeyDialog_Result_LicenseInUse;
-                case AgentInterface.ApplyLicenseOutcome.LicenseNotFound: return Resources.Resources.EnterLicenseKeyDialog_Result_LicenseNotFound;
-                case AgentInterface.ApplyLicenseOutcome.NotWps: return Resources.Resources.EnterLicenseKeyDialog_Result_NotWps;
-                case AgentInterface.ApplyLicenseOutcome.NotSingleUser: return Resources.Resources.EnterLicenseKeyDialog_Result_NotSingleUser;
+                case AgentInterface.ApplyLicenseOutcome.NotEligible: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_NotEligible;
+                case AgentInterface.ApplyLicenseOutcome.LicenseInUse: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_LicenseInUse;
+                case AgentInterface.ApplyLicenseOutcome.LicenseNotFound: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_LicenseNotFound;
+                case AgentInterface.ApplyLicenseOutcome.NotWps: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_NotWps;
+                case AgentInterface.ApplyLicenseOutcome.NotSingleUser: return KryptonModules.Resources.Resources.EnterLicenseKeyDialog_Result_NotSingleUser;
                 default: return "";
             }
         }

@@ -2,6 +2,7 @@ using ValneMex;
 using IXVEVO.SecurityDashboard.KryptonModules.License.Dialogs;
 using IXVEVO.SecurityDashboard.KryptonModules.Resources;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using ThemeHelper = IXVEVO.SecurityDashboard.Sdk.Modules.ThemeHelper;
 using IXVEVO.SecurityDashboard.Sdk.UI.ChildWindow;
 using Microsoft.Win32;
 using Stylet;

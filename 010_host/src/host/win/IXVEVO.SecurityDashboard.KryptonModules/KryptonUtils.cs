@@ -8,7 +8,7 @@ using System.Windows.Input;
 
 namespace IXVEVO.SecurityDashboard.KryptonModules;
 
-public class KryptonUtils
+public static class KryptonUtils
 {
     // Set this to false to completely disable the module.
     static bool allowModuleToRun = CheckRequiredNeoVersion() && Utils.IsProductVersionInstalledAndAllowed();
@@ -56,7 +56,7 @@ public class KryptonUtils
         return dialogResult.Response == MessageDialogResult.MessageDialogResponse.Ok;
     }
 
-    public static async Task<bool> ConfirmYesNo(IChildWindowManager childWindowManager, string title, string question)
+    public static async Task<bool> ConfirmYesNo(this IChildWindowManager childWindowManager, string title, string question)
     {
         var dialogParams = new MessageDialogParameters
         {
@@ -68,7 +68,7 @@ public class KryptonUtils
         return dialogResult.Response == MessageDialogResult.MessageDialogResponse.Yes;
     }
 
-    public static async Task<bool> WarnYesNo(IChildWindowManager childWindowManager, string title, string question)
+    public static async Task<bool> WarnYesNo(this IChildWindowManager childWindowManager, string title, string question)
     {
         var dialogParams = new MessageDialogParameters
         {
@@ -80,7 +80,7 @@ public class KryptonUtils
         return dialogResult.Response == MessageDialogResult.MessageDialogResponse.Yes;
     }
         
-    public static string AboutBoxName(string name)
+    public static string AboutBoxName(this string name)
     {
         string betaName = "".Trim();
         if (betaName == "")

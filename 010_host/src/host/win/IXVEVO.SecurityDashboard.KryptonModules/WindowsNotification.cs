@@ -73,7 +73,7 @@ public static class WindowsNotification
                 .AddArgument(kToastAction, kActionClose));
     }
 
-    public static void ShowToast(ToastContentBuilder toast, string type, bool removeExisting)
+    public static void ShowToast(ToastContentBuilder toast, string type, bool removeExisting = true)
     {
         if (toast != null)
         {

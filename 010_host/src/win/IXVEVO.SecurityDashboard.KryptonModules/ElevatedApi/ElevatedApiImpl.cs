@@ -374,7 +374,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.ElevatedApi
             foreach (var folder in excludedFolders)
             {
                 var normalizedFolder = folder.Trim().ToLowerInvariant();
-                if (!normalizedFolder.EndsWith('\\'))
+                if (!normalizedFolder.EndsWith("\\"))
                 {
                     normalizedFolder += '\\';
                 }

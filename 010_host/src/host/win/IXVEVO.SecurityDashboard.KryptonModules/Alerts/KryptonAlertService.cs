@@ -86,7 +86,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Alerts
             }
 
             var threatName = mDeviceService.BrGetThreatName(hash);
-            mThreatNames.TryAdd(hash, threatName);
+            mThreatNames[hash] = threatName;
             return threatName;
         }
 

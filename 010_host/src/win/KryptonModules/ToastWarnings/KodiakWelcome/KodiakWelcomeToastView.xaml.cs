@@ -2,6 +2,7 @@ using System.Windows;
 using ValneMex;
 using IXVEVO.SecurityDashboard.KryptonModules.Registration;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using ThemeHelper = IXVEVO.SecurityDashboard.Sdk.Modules.ThemeHelper;
 using IXVEVO.SecurityDashboard.Sdk.UI.ToastNotification;
 
 namespace IXVEVO.SecurityDashboard.KryptonModules.ToastWarnings.KodiakWelcome

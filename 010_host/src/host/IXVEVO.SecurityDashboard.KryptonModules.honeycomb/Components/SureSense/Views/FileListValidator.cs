@@ -102,7 +102,9 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense.Views
         // Normalize
         public override string Normalize(string v)
         {
-            return Path.TrimEndingDirectorySeparator(base.Normalize(v));
+            // Path.TrimEndingDirectorySeparator (not in net48): one trailing separator off, unless it is the root ("\\", "c:\\").
+            string n = base.Normalize(v);
+            return n.Length > 1 && (n.EndsWith("\\") || n.EndsWith("/")) && !(n.Length == 3 && n[1] == ':') ? n.Substring(0, n.Length - 1) : n;
         }
 
         // Ancestor check
@@ -128,11 +130,11 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense.Views
         private bool IsAncestor(string ancestor_path, string this_path)
         {
             // Check for trailing '\' for folders
-            if (ancestor_path.EndsWith('\\') == false)
+            if (ancestor_path.EndsWith("\\") == false)
             {
                 ancestor_path += @"\";
             }
-            if (this_path.EndsWith('\\') == false)
+            if (this_path.EndsWith("\\") == false)
             {
                 this_path += @"\";
             }

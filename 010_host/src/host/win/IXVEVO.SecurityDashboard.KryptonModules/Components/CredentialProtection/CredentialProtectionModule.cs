@@ -44,7 +44,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.CredentialProtectio
             RegisterCardImages(ApplicationHealth.Error, new Uri(imagePath + "HPCredentialProtection_error.png"), new Uri(imagePath + "HPCredentialProtection_error_HC.png"));
         }
 
-        public override string Description => Resources.Description_CredentialProtection;
+        public override string Description => Resources.Resources.Description_CredentialProtection;
         public string DisplayName => Res.DisplayName_CredentialProtection;
         public uint PreferredDisplayRank => 300;
         public string AboutText => CredentialProtectionService.AboutText();

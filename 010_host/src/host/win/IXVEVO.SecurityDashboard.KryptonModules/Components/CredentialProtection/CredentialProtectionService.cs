@@ -310,7 +310,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.CredentialProtectio
             if (mSitesProtected != sitesProtectedOld)
             {
                 string boldText = string.Format("<b>{0}</b>", mSitesProtected);
-                string statisticsMsg = string.Format(Resources.Statistic_CredentialProtection_SitesProtected, boldText);
+                string statisticsMsg = string.Format(Resources.Resources.Statistic_CredentialProtection_SitesProtected, boldText);
 
                 mModuleUpdateHealth.UpdateModuleStatusText(CredentialProtectionModuleInfo.Instance.SdkIdentifier, statisticsMsg);
             }
@@ -344,14 +344,14 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.CredentialProtectio
                     case TrayMenuItemState.ShowEnable:
                         {
                             EventHandler onMenuClick = new EventHandler(async (a, e) => { ValneMexLog.Event(@"Enable Credential Protection menu clicked"); await EnableDisable(true); });
-                            menuItem.WithLabel(Resources.TrayMenu_CredentialProtection_Enable).WithClickEvent(onMenuClick);
+                            menuItem.WithLabel(Resources.Resources.TrayMenu_CredentialProtection_Enable).WithClickEvent(onMenuClick);
                             mModuleContextMenu.UpdateModuleContextMenuItem(menuItem);
                             break;
                         }
                     case TrayMenuItemState.ShowDisable:
                         {
                             EventHandler onMenuClick = new EventHandler(async (a, e) => { ValneMexLog.Event(@"Disable Credential Protection menu clicked"); await EnableDisable(false); });
-                            menuItem.WithLabel(Resources.TrayMenu_CredentialProtection_Disable).WithClickEvent(onMenuClick);
+                            menuItem.WithLabel(Resources.Resources.TrayMenu_CredentialProtection_Disable).WithClickEvent(onMenuClick);
                             mModuleContextMenu.UpdateModuleContextMenuItem(menuItem);
                             break;
                         }

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using ValneMex;
+using Properties = ValneMex.Properties;
 using IXVEVO.Honeycomb.Sdk.Win10.Logging.Modules;
 using IXVEVO.SecurityDashboard.KryptonModules.Activation;
 using IXVEVO.SecurityDashboard.KryptonModules.Alerts;
@@ -2429,8 +2430,8 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
                 try
                 {
                     return mElevatedApis.AddProcessExclusion(path, true) 
-                        ? ISureSenseService.AddExclusionResult.Succeeded 
-                        : ISureSenseService.AddExclusionResult.Failed;
+                        ? ISureSenseService.AddExclusionResult.Added 
+                        : ISureSenseService.AddExclusionResult.Exists;
                 }
                 catch (Exception exception)
                 {

@@ -4,6 +4,7 @@ using ValneMex;
 using ValneMex.Native;
 using IXVEVO.SecurityDashboard.KryptonModules.Registration;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using ThemeHelper = IXVEVO.SecurityDashboard.Sdk.Modules.ThemeHelper;
 using IXVEVO.SecurityDashboard.Sdk.UI.ToastNotification;
 using Mouse = System.Windows.Input.Mouse;
 

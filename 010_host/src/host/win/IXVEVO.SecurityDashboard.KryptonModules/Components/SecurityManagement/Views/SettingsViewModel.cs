@@ -1,5 +1,6 @@
 using ValneMex;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using ThemeHelper = IXVEVO.SecurityDashboard.Sdk.Modules.ThemeHelper;
 using Microsoft.Win32;
 using Stylet;
 using System;

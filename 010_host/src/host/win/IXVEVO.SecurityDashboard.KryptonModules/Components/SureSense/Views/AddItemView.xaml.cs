@@ -54,7 +54,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense.Views
                 OpenFileDialog dlg = new OpenFileDialog();
                 dlg.FileName = Path.GetFileName(Input.Text);
                 dlg.InitialDirectory = Path.GetDirectoryName(Input.Text);
-                dlg.Filter = Resources.Resources.FileTypeFilter_Executable + " (.exe)|*.exe";
+                dlg.Filter = KryptonModules.Resources.Resources.FileTypeFilter_Executable + " (.exe)|*.exe";
                 if (dlg.ShowDialog() == true)
                 {
                     Input.Text = dlg.FileName;

@@ -1,5 +1,6 @@
 using ValneMex;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using ThemeHelper = IXVEVO.SecurityDashboard.Sdk.Modules.ThemeHelper;
 using IXVEVO.SecurityDashboard.Sdk.UI;
 using IXVEVO.SecurityDashboard.Sdk.UI.ChildWindow;
 using Stylet;
@@ -37,7 +38,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense.Views
         private bool mCanEditScheduledScan;
         private bool mScheduledScanEnabled;
         private bool mScheduledScanEditableAndEnabled;
-        private readonly BindingList<Day> mScheduledScanDays = new BindingList<Day>((System.DayOfWeek[])Enum.GetValues(typeof(System.DayOfWeek))
+        private readonly BindingList<Day> mScheduledScanDays = new BindingList<Day>(Enum.GetValues(typeof(System.DayOfWeek))
             .Cast<System.DayOfWeek>()
             .Select(day => new Day(day))
             .ToArray());

@@ -1,4 +1,5 @@
 using ValneMex;
+using Properties = ValneMex.Properties;
 using IXVEVO.Honeycomb.Sdk.Win10.Logging.Modules;
 using IXVEVO.SecurityDashboard.KryptonModules.Activation;
 using IXVEVO.SecurityDashboard.KryptonModules.ElevatedApi;
