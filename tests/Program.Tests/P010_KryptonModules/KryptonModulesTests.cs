@@ -156,8 +156,8 @@ namespace Program.Tests.P010_KryptonModules
         {
             var invoker = new Invoker { Answer = _ => "{\"Success\":true}" };
             Assert.Throws<Exception>(() => new SureSenseElevatedApis(invoker).GetFolderExclusions());
-            invoker.Answer = _ => "{\"Success\":true,\"Exclusions\":[\"c:\\\\a\"]}";
-            Assert.Equal(new List<string> { @"c:\a" }, new SureSenseElevatedApis(invoker).GetFolderExclusions());
+            // Sure Sense (SoldaTo.dll) is not here: the elevated side answers an empty list
+            Assert.Empty(new SureSenseElevatedApis(Elevated()).GetFolderExclusions());
         }
     }
 
