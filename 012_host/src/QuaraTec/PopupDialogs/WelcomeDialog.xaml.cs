@@ -47,12 +47,12 @@ namespace QuaraTec
                 if (isActivated)
                 {
                     // Product is activated
-                    CppLibs.SetProperty("UserInteraction.ShowEulaWelcomeMessage", false, CppLibs.PropertyType.Boolean);
+                    CppLibs.SetProperty("UserInteraction.ShowEulaWelcomeMessage", false, CppLibs.PropertyType.SystemConfig);
                 }
                 else
                 {
                     // Product is not activated
-                    CppLibs.SetProperty("UserInteraction.EulaWelcomeMessageShown", true, CppLibs.PropertyType.String);
+                    CppLibs.SetProperty("UserInteraction.EulaWelcomeMessageShown", true, CppLibs.PropertyType.SystemConfig);
                 }
             }
             catch (Exception ex)
