@@ -34,6 +34,19 @@ namespace QuaraTec
             mDeviceService.OnStateChanged -= DeviceServiceStateChanged;
         }
 
+        public void SetSureSenseLicenseResult(bool accepted)
+        {
+            using (SureSenseInterfaceService sureSense = new SureSenseInterfaceService())
+            {
+                sureSense.SetLicenseResult(accepted);
+            }
+        }
+
+        public void LaunchEula()
+        {
+            Utils.OpenEula();
+        }
+
         protected void mDeviceService_OnServiceReady(object sender, EventArgs e)
         {
             mInstance.OnReady();

@@ -330,6 +330,14 @@ namespace ValneMex
 
 		// Actions
 
+		// The user's decision on the upgraded Sure Sense licence terms, for the device service to apply (a rejection
+		// removes Sure Sense); the ISureSenseInterface has no call for it
+		public void SetLicenseResult(bool accepted)
+		{
+			CppLibs.SetProperty("SureSense.EulaAccepted", accepted, CppLibs.PropertyType.SystemConfig);
+			CppLibs.SetProperty("SureSense.EulaDecisionRequired", false, CppLibs.PropertyType.SystemConfig);
+		}
+
 		// Enabling while overridable incompatible products are installed means running alongside them
 		public bool EnableProtection() => Call(s =>
 		{

@@ -1291,6 +1291,12 @@ namespace ValneMex
             return Utils.SureSenseRunningVersion() != null;
         }
 
+        // Sure Sense was upgraded and waits for the user to accept or reject its new licence terms (device service)
+        public static bool SureSenseEulaDecisionRequired()
+        {
+            return CppLibs.GetPropertyBoolean("SureSense.EulaDecisionRequired");
+        }
+
         public static bool ExpectOnlineEulaAccessible()
         {
             return (ComponentApi.AgentState.ConnectionStatus == BMSConnectivityStatus.BMSConnectSuccess);
