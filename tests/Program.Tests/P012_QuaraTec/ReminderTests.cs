@@ -6,6 +6,8 @@ using Xunit;
 
 namespace Program.Tests.P012_QuaraTec
 {
+    using Utils = ValneMex.Utils; // the test project also references 006's namespace Utils
+
     // The tray host's reminders, driven as Tray drives them, over a device-service property store.
     public class P012ReminderTests
     {
@@ -98,6 +100,18 @@ namespace Program.Tests.P012_QuaraTec
             Assert.Equal("3f2a-9c", CustomReminder.GetPopupToShow());
             reminder.RememberPopupClosed("3f2a-9c", false);
             Assert.Null(CustomReminder.GetPopupToShow());
+        }
+    
+        [Fact]
+        public void SureSenseEulaDecisionGoesToTheDeviceServiceThroughTheController()
+        {
+            var ds = DeviceServiceStore.Install();
+            ds.Values["SureSense.EulaDecisionRequired"] = 1;
+            Assert.True(Utils.SureSenseEulaDecisionRequired());
+
+            new TrayController(null).SetSureSenseLicenseResult(false); // rejected in the upgrade EULA dialog
+            Assert.Equal(0, ds.Values["SureSense.EulaAccepted"]);
+            Assert.False(Utils.SureSenseEulaDecisionRequired());
         }
     }
 }
