@@ -134,7 +134,7 @@ namespace Program.Tests.P009_ValneMex
         [InlineData(1, BlockedTransientFlags.FirewallOff, false, true, true)]
         public void BlockedTransientStateTakesItsReasonsFromTheQualifier(int quarantineOnly, BlockedTransientFlags reason, bool needsReboot, bool expected, bool irrelevant)
         {
-            FakeDeviceService.Install(new Dictionary<string, object> { { "GetPropertyInteger:vSentry.QuarantineOnly", quarantineOnly } });
+            FakeDeviceService.Install(new Dictionary<string, object> { { "vSentry.QuarantineOnly", quarantineOnly } });
             UserState native = State(UserStateType.BlockedTransient);
             native.qualifier.blockedTransient = Native(new UserStateBlockedTransientQualifier { reason = reason });
             var state = (BrUserStateBlockedTransient)BrUserState.MarshalState(native);
@@ -218,8 +218,8 @@ namespace Program.Tests.P009_ValneMex
             FakeDeviceService.Install(new Dictionary<string, object>
             {
                 { "GetLicenseFingerprint", fingerprint },
-                { "GetPropertyBoolean:UserInteraction.ShowPreExpiryLicenseUI", preExpiryUI ? 1 : 0 },
-                { "GetPropertyBoolean:UserInteraction.ShowLicenseRenewButton", renewButton ? 1 : 0 },
+                { "UserInteraction.ShowPreExpiryLicenseUI", preExpiryUI ? 1 : 0 },
+                { "UserInteraction.ShowLicenseRenewButton", renewButton ? 1 : 0 },
                 { "GetIsRetailDemoMode", retailDemo },
             });
             Utils.LicenseUIState state = Utils.GetLicenseUIState();

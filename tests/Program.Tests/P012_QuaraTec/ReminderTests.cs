@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Program.Tests.P009_ValneMex;
 using QuaraTec;
 using ValneMex;
 using Xunit;
@@ -27,7 +28,7 @@ namespace Program.Tests.P012_QuaraTec
         [Fact]
         public void BlockedRebootReminderShowsAtOnceThenOncePerIntervalUntilDontRemindAgain()
         {
-            var ds = DeviceServiceStore.Install();
+            var ds = FakeDeviceService.Install();
             ds.Values[kInterval] = 60; // minutes
             ds.Values["GetIsToastNotificationAllowed"] = 1;
             ds.Values[kLastTime] = Now - 60;
@@ -62,7 +63,7 @@ namespace Program.Tests.P012_QuaraTec
         [InlineData(60, 0, 0, 1, false)] // user away
         public void BlockedRebootReminderStaysQuiet(int interval, int demo, int dontRemind, int toastAllowed, bool present)
         {
-            var ds = DeviceServiceStore.Install();
+            var ds = FakeDeviceService.Install();
             ds.Values[kInterval] = interval;
             ds.Values["GetIsRetailDemoMode"] = demo;
             ds.Values[kDontRemind] = dontRemind;
@@ -84,14 +85,14 @@ namespace Program.Tests.P012_QuaraTec
         [InlineData("{\"Id\": \"3f2a-9c\"}", "3f2a-9c")]
         public void CustomPopupIsDueWhileItsIdIsValidAndItIsNotClosed(string data, string expected)
         {
-            DeviceServiceStore.Install().Values[kPopupData] = data;
+            FakeDeviceService.Install().Values[kPopupData] = data;
             Assert.Equal(expected, CustomReminder.GetPopupToShow());
         }
 
         [Fact]
         public void CustomPopupClosedWithoutRemindLaterIsNotShownAgain()
         {
-            var ds = DeviceServiceStore.Install();
+            var ds = FakeDeviceService.Install();
             ds.Values[kPopupData] = "{\"Id\": \"3f2a-9c\"}";
             var reminder = new CustomReminder((id, uri) => { }, new Presence());
 
@@ -105,7 +106,7 @@ namespace Program.Tests.P012_QuaraTec
         [Fact]
         public void SureSenseEulaDecisionGoesToTheDeviceServiceThroughTheController()
         {
-            var ds = DeviceServiceStore.Install();
+            var ds = FakeDeviceService.Install();
             ds.Values["SureSense.EulaDecisionRequired"] = 1;
             Assert.True(Utils.SureSenseEulaDecisionRequired());
 
