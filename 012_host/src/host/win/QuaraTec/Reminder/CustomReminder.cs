@@ -125,28 +125,9 @@ namespace QuaraTec
 
         private async Task<bool> ShowPopup(string id)
         {
-            // Language
-            string language = Properties.Resources.CustomPopupLanguage;
-
-            // Should we use the staging site
-            bool useStaging = CppLibs.GetPropertyBoolean("UserInteraction.CustomPopupUseStagingSite");
-
-            // Target site
-            string urlStr = useStaging ? "https://popup-help.staging.example" : "https://popup-help.example";
-
-            // Add popup details
-            urlStr += "/popups/v1/" + EncodeForUrl(id) + "/" + EncodeForUrl(language) + "/page.html";
-
-            if (!Uri.TryCreate(urlStr, UriKind.Absolute, out Uri uri))
+            Uri uri = await GetReachablePopupUri(id);
+            if (uri == null)
             {
-                Log.Error("Custom popup URL is not valid: '" + urlStr + "'");
-                return false;
-            }
-
-            // Check site is reachable
-            if (!await CheckSiteFound(uri))
-            {
-                Log.Error("Custom popup URL is not accessible: '" + urlStr + "'");
                 return false;
             }
 

@@ -43,6 +43,37 @@ namespace QuaraTec
             return false;
         }
 
+        // The popup's page on the popup site, or null when its URL is not valid or the site cannot be reached
+        protected static async Task<Uri> GetReachablePopupUri(string id)
+        {
+            // Language
+            string language = Properties.Resources.CustomPopupLanguage;
+
+            // Should we use the staging site
+            bool useStaging = CppLibs.GetPropertyBoolean("UserInteraction.CustomPopupUseStagingSite");
+
+            // Target site
+            string urlStr = useStaging ? "https://popup-help.staging.example" : "https://popup-help.example";
+
+            // Add popup details
+            urlStr += "/popups/v1/" + EncodeForUrl(id) + "/" + EncodeForUrl(language) + "/page.html";
+
+            if (!Uri.TryCreate(urlStr, UriKind.Absolute, out Uri uri))
+            {
+                Log.Error("Custom popup URL is not valid: '" + urlStr + "'");
+                return null;
+            }
+
+            // Check site is reachable
+            if (!await CheckSiteFound(uri))
+            {
+                Log.Error("Custom popup URL is not accessible: '" + urlStr + "'");
+                return null;
+            }
+
+            return uri;
+        }
+
         public abstract void RememberPopupShown(string id);
         public abstract void RememberPopupClosed(string id, bool remindLater);
     }
