@@ -42,6 +42,8 @@ namespace Stylet
             {
                 mElement = element;
                 mMethod = method;
+                // Created before the element has its view model: ask WPF to re-query once it has one.
+                mElement.DataContextChanged += (_, _) => CommandManager.InvalidateRequerySuggested();
             }
 
             public event EventHandler CanExecuteChanged

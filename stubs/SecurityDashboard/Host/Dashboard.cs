@@ -168,6 +168,7 @@ namespace SecurityDashboard
             }
 
             ShowState(tile, state);
+            RefreshTile(tile);
         });
 
         public void UpdateHealth(SdkIdentifier sdkIdentifier, ApplicationHealth health) => WithTile(sdkIdentifier, tile =>

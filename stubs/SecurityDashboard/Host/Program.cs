@@ -1,6 +1,6 @@
 // Stand-in for the Security Dashboard host program: creates the WPF application, registers the host
-// services and every module info's components in Autofac, loads the modules, starts the services that
-// wait for the host, and runs until Exit.
+// services and every module info's components in Autofac, loads the modules and starts the services that
+// wait for the host once the application runs, answers toast clicks, and runs until Exit.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +9,8 @@ using Autofac;
 using IXVEVO.Honeycomb.Sdk.Win10.Modules;
 using IXVEVO.SecurityDashboard.KryptonModules;
 using IXVEVO.SecurityDashboard.Sdk.Modules;
+using IXVEVO.SecurityDashboard.Sdk.Services.Types;
+using Microsoft.Toolkit.Uwp.Notifications;
 using Stylet;
 
 namespace SecurityDashboard
@@ -39,15 +41,34 @@ namespace SecurityDashboard
             container = builder.Build();
             List<IModule> modules = container.Resolve<IEnumerable<IModule>>().ToList();
             dashboard.SetModules(container, modules);
-            foreach (var module in modules)
+            // The modules take the UI thread's TaskScheduler: load and start them once the application runs.
+            app.Startup += (_, _) =>
             {
-                module.Load();
-            }
+                foreach (var module in modules)
+                {
+                    module.Load();
+                }
 
-            foreach (var service in container.Resolve<IEnumerable<IStartWhenHostReady>>())
+                foreach (var service in container.Resolve<IEnumerable<IStartWhenHostReady>>())
+                {
+                    service.Start();
+                }
+            };
+
+            // A toast's click or button comes back to the program that showed it.
+            ToastNotificationManagerCompat.OnActivated += e =>
             {
-                service.Start();
-            }
+                var args = ToastArguments.Parse(e.Argument);
+                args.TryGetValue(WindowsNotification.kToastAction, out string action);
+                if (action == WindowsNotification.kActionOpenConsole)
+                {
+                    dashboard.ShowConsoleWindowPage(ConsoleWindowPage.Home);
+                }
+                else if (action == WindowsNotification.kActionOpenURL)
+                {
+                    dashboard.OpenUrl(new Uri(args[WindowsNotification.kURL]));
+                }
+            };
 
             app.Run();
 
