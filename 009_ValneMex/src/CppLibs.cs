@@ -79,7 +79,7 @@ namespace ValneMex
             finally
             {
                 // unallocate native strings and arrays
-                FreeNativeLicenseInformation(licenseInfo);
+                DeviceServiceStandIn.Comm.Free(mLocalDS, () => FreeNativeLicenseInformation(licenseInfo));
             }
             return cLicenseInfo;
         }

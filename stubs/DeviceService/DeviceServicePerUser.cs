@@ -6,8 +6,10 @@
 // and is read again on every call, so a seeded file and the changes of other processes are seen at once.
 // Keys of its own besides the product properties (vSentry.Enabled, LogLevel, CloudUploadEnabled, ...):
 // Isolation.Passive, State.Since (FILETIME of the last state change), Machine.ReinitReason (a pending restart),
-// Policy.Properties (names configured by policy), User.Sid, User.LocalAppData, ThreatName.<sha256>,
-// uVM.Extensions and the product flags (IsProProduct, IsProDaasProduct, ...; default 0).
+// Edition.BaseFallback (a fallback to the base edition was asked for), Policy.Properties (names configured by
+// policy), User.Sid, User.LocalAppData, ThreatName.<sha256>, uVM.Extensions, the product flags (IsProProduct,
+// IsProDaasProduct, ...; default 0) and the first-use dialogs due (ShouldShowWelcomeDialog, ShouldShowUserOptIn,
+// ShouldShowSecureDocumentsIntro).
 // Licences stay in force: the product is never activated, there is no licence, AddLicenseKey and Activate are
 // refused, and so the user's state is never Running (BlockedTransient/Unlicensed while enabled and awake).
 using System;
@@ -73,7 +75,7 @@ namespace DeviceServiceStandIn
 
         private static IntPtr Alloc<T>(T value)
         {
-            IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(T)));  // freed by the caller's Free* (in the real DLL)
+            IntPtr p = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(T)));  // freed by the caller through Comm.Free
             Marshal.StructureToPtr(value, p, false);
             return p;
         }
@@ -158,6 +160,8 @@ namespace DeviceServiceStandIn
         public void Disable(string reason) { Set("vSentry.DisableReason", reason); ChangeState("vSentry.Enabled", "0"); }
         public void WakeFromPassiveState() => ChangeState("Isolation.Passive", "0");
         public void SetLogLevelConfig(int level) => Set("LogLevel", level.ToString());
+        public void Restart() => ChangeState("vSentry.Enabled", Flag("vSentry.Enabled").ToString());  // re-applies the current state
+        public void BaseEditionFallback() => Set("Edition.BaseFallback", "1");  // recorded only: no licence changes
 
         // The property store.
         public void GetPropertyString(string name, out string value) => value = Get(name);
@@ -201,9 +205,10 @@ namespace DeviceServiceStandIn
         public void GetIsHPConsumerMachine(out int value) => value = Flag("IsHPConsumerMachine");
         public void GetIsSecureViewButtonAllowed(out int value) => value = Flag("IsSecureViewButtonAllowed");
         public void GetIsSecureViewButtonEnabled(out int value) => value = Flag("IsSecureViewButtonEnabled");
-        public void GetShouldShowWelcomeDialog(out int value) => value = Flag("ShouldShowWelcomeDialog");
-        public void GetShouldShowUserOptIn(out int value) => value = Flag("ShouldShowUserOptIn");
-        public void GetShouldShowSecureDocumentsIntro(out int value) => value = Flag("ShouldShowSecureDocumentsIntro");
+        // A first-use dialog is due while seeded and until 012's dialog records that it was shown.
+        public void GetShouldShowWelcomeDialog(out int value) => value = Flag("ShouldShowWelcomeDialog") & (1 - Flag("UserInteraction.EulaWelcomeMessageShown"));
+        public void GetShouldShowUserOptIn(out int value) => value = Flag("ShouldShowUserOptIn") & (1 - Flag("UserOptInShown"));
+        public void GetShouldShowSecureDocumentsIntro(out int value) => value = Flag("ShouldShowSecureDocumentsIntro") & (1 - Flag("Untrusted.SecureDocumentsIntroDialogCheckboxState"));
         public void ShouldDisableIsolationForIncompatibleProducts(out int Disable) => Disable = Flag("ShouldDisableIsolationForIncompatibleProducts");
         public void GetIsAXSecureBootRequired(out int value) => value = Flag("IsAXSecureBootRequired");
         public void GetIsAXBIncompatible(out int value) => value = Flag("IsAXBIncompatible");
@@ -219,13 +224,11 @@ namespace DeviceServiceStandIn
         public void SetActionResult(ManagementAgentActionResult result) => throw new NotImplementedException();
         public void Stop() => throw new NotImplementedException();
         public void Start() => throw new NotImplementedException();
-        public void Restart() => throw new NotImplementedException();
         public void RequestReinitUser(string reason, uint categories) => throw new NotImplementedException();
         public void GetOverallTemplateCreateState(out OverallTemplateCreateData templateCreateData) => throw new NotImplementedException();
         public void GetOverallAndUserTemplateCreateState(out OverallTemplateCreateData templateCreateData, out TemplateDataForUsers usersData) => throw new NotImplementedException();
         public void GiveOverallTemplateProgress(out TemplateCreateStateList templateRequests) => throw new NotImplementedException();
         public void EnableAndStart() => throw new NotImplementedException();
-        public void BaseEditionFallback() => throw new NotImplementedException();
         public void DisableWithoutEvent() => throw new NotImplementedException();
         public void IsvSentryEnabled(out int enabled) => throw new NotImplementedException();
         public void LaunchSecureBrowser(string url) => throw new NotImplementedException();
@@ -267,8 +270,21 @@ namespace DeviceServiceStandIn
 
     // Stand-in for the two entry points of BrDeviceServiceComm.dll: the caller passes its own DllImport; where the
     // DLL (or the entry point) cannot be loaded, the answer is a DeviceServicePerUser and a line goes to the log.
+    // Free stands in for the DLL's Free* entry points: it frees what the stand-in allocated (the blocks named) and
+    // calls the caller's own Free* DllImport for what the real service handed out.
     public static class Comm
     {
+        public static void Free(object service, Action native, params IntPtr[] blocks)
+        {
+            if (!(service is DeviceServicePerUser))
+            {
+                native();
+                return;
+            }
+            foreach (IntPtr block in blocks)
+                Marshal.FreeHGlobal(block);
+        }
+
         public delegate int CurrentUserService(out IBrDeviceServicePerUser s);
         public delegate int UserServiceForSession(int sessionId, out IBrDeviceServicePerUser s);
 

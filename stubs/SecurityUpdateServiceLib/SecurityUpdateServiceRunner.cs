@@ -1,8 +1,9 @@
 // Stands in for the maker's COM type library SecurityUpdateServiceLib: the job runner of the Security Update
 // Service agent (CLSID 487FF8FD-09B9-4138-A5CA-984D69B35F17), which is not on this machine. 009's Job.Run creates
-// it by that CLSID and passes a JSON job {"type", ...} to DoJob, reading back {"error", ...}. This runner has no
-// management server behind it: it checks the job (kIllFormedJob 11 when it is not one), always refuses a licence
-// job (success false, "no_license"), and answers any other job with kGenericError 1.
+// the agent's class by that CLSID through Runner.Create, which hands out this runner only where COM cannot create
+// that class, and passes a JSON job {"type", ...} to DoJob, reading back {"error", ...}. This runner has no
+// management server behind it: it checks the job (kIllFormedJob 11 when it is not one) and answers any job with
+// kGenericError 1.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -15,11 +16,8 @@ namespace SecurityUpdateServiceLib
         string DoJob(int ctx, string msg, int timeoutMs);
     }
 
-    [ComVisible(true), Guid("487FF8FD-09B9-4138-A5CA-984D69B35F17"), ClassInterface(ClassInterfaceType.None)]
     public class SecurityUpdateServiceRunnerClass : SecurityUpdateServiceRunner
     {
-        private const long kJobTypeApplyLicense = 312;
-
         public string DoJob(int ctx, string msg, int timeoutMs)
         {
             object type = null;
@@ -34,11 +32,24 @@ namespace SecurityUpdateServiceLib
             {
                 return "{\"error\": 11}";
             }
-            if ((long)type == kJobTypeApplyLicense)
-            {
-                return "{\"error\": 0, \"success\": false, \"error_code\": \"no_license\"}";
-            }
             return "{\"error\": 1}";
+        }
+    }
+
+    // The caller passes its own creation of the agent's COM class; where that class is not registered (or there is
+    // no COM), the answer is a SecurityUpdateServiceRunnerClass and a line goes to the log.
+    public static class Runner
+    {
+        private const int REGDB_E_CLASSNOTREG = unchecked((int)0x80040154);
+
+        public static SecurityUpdateServiceRunner Create(Func<SecurityUpdateServiceRunner> native, Action<string> log)
+        {
+            try { return native(); }
+            catch (Exception e) when (e is PlatformNotSupportedException || (e as COMException)?.ErrorCode == REGDB_E_CLASSNOTREG)
+            {
+                log("The Security Update Service runner cannot be created (" + e.GetType().Name + "): using its stand-in");
+                return new SecurityUpdateServiceRunnerClass();
+            }
         }
     }
 }

@@ -162,18 +162,8 @@ namespace ValneMex
         public string AppIconPath { get; private set; }
         public string Url { get; private set; }
 
-        // The thumbnail image, rewound on every read (readers decode it more than once); null when there is none.
-        public Stream ThumbnailImageStream
-        {
-            get
-            {
-                if (mThumbnail != null)
-                {
-                    mThumbnail.Position = 0;
-                }
-                return mThumbnail;
-            }
-        }
+        // The thumbnail image; null when there is none.
+        public Stream ThumbnailImageStream => mThumbnail;
 
         public BrAppInfo(AppInfo info)
         {

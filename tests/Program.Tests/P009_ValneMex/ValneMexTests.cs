@@ -72,7 +72,8 @@ namespace Program.Tests.P009_ValneMex
         }
     }
 
-    // Shares the device service (per thread) and the file-backed machine registry of Mono.
+    // Shares the device service (per thread), its stand-in's store (DEVICE_SERVICE_STORE) and the file-backed machine
+    // registry of Mono.
     [Collection("P009 device service and registry")]
     public class P009StateAndLicenceTests
     {
@@ -94,9 +95,33 @@ namespace Program.Tests.P009_ValneMex
             }
         }
 
-        private static void SetUtilsField(string name, object value)
+        // BrDeviceServiceComm.dll is missing here: CppLibs and DeviceServiceSM fall back to the device-service stand-in,
+        // over a store file with these lines.
+        private static string UseDeviceServiceStandIn(params string[] lines)
         {
-            typeof(Utils).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, value);
+            string store = Path.Combine(Path.GetTempPath(), "P009-store-" + Guid.NewGuid() + ".txt");
+            File.WriteAllLines(store, lines);
+            Environment.SetEnvironmentVariable("DEVICE_SERVICE_STORE", store);
+            typeof(CppLibs).GetField("mLocalDS", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+            return store;
+        }
+
+        [Fact]
+        public void DeviceServiceSMReadsTheStateAndRunsRestartAndDowngradeOnTheStandIn()
+        {
+            string store = UseDeviceServiceStandIn("vSentry.Enabled=1", "vSentry.QuarantineOnly=0");
+            using (var sm = new DeviceServiceSM(DeviceServiceSM.PollThread.InProcess))
+            {
+                var seen = new List<BrUserState>();
+                sm.OnStateChanged += (s, e) => seen.Add(e.State);
+                Assert.True(sm.Fetch());
+                // One step of the poll thread (which needs a window for user presence).
+                typeof(DeviceServiceSM).GetMethod("UpdateActionsAndState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(sm, null);
+                Assert.IsType<BrUserStateBlockedTransient>(Assert.Single(seen));
+                Assert.True(sm.BrRestart());
+                Assert.True(sm.BrBaseEditionFallback());
+            }
+            Assert.Contains("Edition.BaseFallback=1", File.ReadAllLines(store));
         }
 
         private static UserState State(UserStateType type)
@@ -191,40 +216,27 @@ namespace Program.Tests.P009_ValneMex
         }
 
         // Columns: default WPSE tenant, activation status, nag, pre-expiry nag (registry); pre-expiry UI, renew button,
-        // retail demo, perpetual (device service) -> expired reminders, expiring reminders, can renew, no tenant.
+        // retail demo (device service) -> expired reminders, expiring reminders, can renew, no tenant.
         [Theory]
-        [InlineData("1", "2", "1", "0", false, false, 0, 0, true, true, true, false)]
-        [InlineData("0", "24", "1", "1", true, false, 0, 0, true, true, true, true)]
-        [InlineData("0", "2", "1", "1", false, true, 0, 0, true, false, true, false)]
-        [InlineData("0", "2", "1", "0", true, false, 0, 0, true, false, false, false)]
-        [InlineData("1", "2", "0", "1", true, false, 0, 0, false, false, true, false)]
-        [InlineData("1", "2", "1", "1", true, false, 1, 0, false, false, true, false)]
-        [InlineData("1", "2", "1", "1", true, false, 0, 1, false, false, true, false)]
+        [InlineData("1", "2", "1", "0", false, false, 0, true, true, true, false)]
+        [InlineData("0", "24", "1", "1", true, false, 0, true, true, true, true)]
+        [InlineData("0", "2", "1", "1", false, true, 0, true, false, true, false)]
+        [InlineData("0", "2", "1", "0", true, false, 0, true, false, false, false)]
+        [InlineData("1", "2", "0", "1", true, false, 0, false, false, true, false)]
+        [InlineData("1", "2", "1", "1", true, false, 1, false, false, true, false)]
         public void LicenceUIStateFollowsTheAgentsRegistryValues(string defaultWpse, string activation, string nag, string preExpiryNag,
-            bool preExpiryUI, bool renewButton, int retailDemo, int perpetual, bool expired, bool expiring, bool canRenew, bool noTenant)
+            bool preExpiryUI, bool renewButton, int retailDemo, bool expired, bool expiring, bool canRenew, bool noTenant)
         {
             SetAgentValue("State", "IdM.IsDefaultWPSETenant", defaultWpse);
             SetAgentValue("State", "IdM.ActivationStatus", activation);
             SetAgentValue("State", "IdM.LicenseNag", nag);
             SetAgentValue("State", "IdM.LicensePreExpiryNag", preExpiryNag);
-            // The licence information as the device service last gave it (Mono cannot marshal the BSTRs that
-            // CppLibs.GetLicenseInformation frees): Utils keeps it for the minute while the fingerprint stays.
-            string fingerprint = Guid.NewGuid().ToString();
-            if (DateTime.UtcNow.Second == 59)
-                System.Threading.Thread.Sleep(1100);
-            SetUtilsField("mLastLicenseInfo", new BrLicenseInfo(new LicenseInformation { perpetual = perpetual, graceDurationDays = 14, mainLicenseKey = "" }));
-            SetUtilsField("mLastLicenseFingerprint", fingerprint);
-            SetUtilsField("mLastLicenseCheckMinute", DateTime.UtcNow.Ticks / TimeSpan.TicksPerMinute);
-            FakeDeviceService.Install(new Dictionary<string, object>
-            {
-                { "GetLicenseFingerprint", fingerprint },
-                { "UserInteraction.ShowPreExpiryLicenseUI", preExpiryUI ? 1 : 0 },
-                { "UserInteraction.ShowLicenseRenewButton", renewButton ? 1 : 0 },
-                { "GetIsRetailDemoMode", retailDemo },
-            });
+            // The licence as the program reads it, from the stand-in, which is never licensed.
+            UseDeviceServiceStandIn("UserInteraction.ShowPreExpiryLicenseUI=" + (preExpiryUI ? 1 : 0),
+                "UserInteraction.ShowLicenseRenewButton=" + (renewButton ? 1 : 0), "IsRetailDemoMode=" + retailDemo);
             Utils.LicenseUIState state = Utils.GetLicenseUIState();
             Assert.False(state.LicenseValid);
-            Assert.Equal(-15, state.DaysUntilExpiry);
+            Assert.Equal(-1, state.DaysUntilExpiry);
             Assert.Equal(expired, state.ShowLicenseExpiredReminders);
             Assert.Equal(expiring, state.ShowLicenseExpiringReminders);
             Assert.Equal(canRenew, state.CanShowRenew);

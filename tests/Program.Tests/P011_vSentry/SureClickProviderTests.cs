@@ -12,6 +12,7 @@ namespace Program.Tests.P011_vSentry
 {
     // The providers as SiamHost binds them (the service's constructor, the user's Instance(SessionID)), reaching
     // the device-service stand-in (BrDeviceServiceComm.dll is missing here) with a store file of each test's own.
+    [Collection("P009 device service and registry")]
     public class SureClickProviderTests : IDisposable
     {
         private const string StateKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Bralara\vSentry\State", AgentKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\HP\Security Update Service\State";

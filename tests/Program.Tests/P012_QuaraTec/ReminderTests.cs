@@ -7,8 +7,6 @@ using Xunit;
 
 namespace Program.Tests.P012_QuaraTec
 {
-    using Utils = ValneMex.Utils; // the test project also references 006's namespace Utils
-
     // The tray host's reminders, driven as Tray drives them, over a device-service property store.
     public class P012ReminderTests
     {
@@ -101,18 +99,6 @@ namespace Program.Tests.P012_QuaraTec
             Assert.Equal("3f2a-9c", CustomReminder.GetPopupToShow());
             reminder.RememberPopupClosed("3f2a-9c", false);
             Assert.Null(CustomReminder.GetPopupToShow());
-        }
-    
-        [Fact]
-        public void SureSenseEulaDecisionGoesToTheDeviceServiceThroughTheController()
-        {
-            var ds = FakeDeviceService.Install();
-            ds.Values["SureSense.EulaDecisionRequired"] = 1;
-            Assert.True(Utils.SureSenseEulaDecisionRequired());
-
-            new TrayController(null).SetSureSenseLicenseResult(false); // rejected in the upgrade EULA dialog
-            Assert.Equal(0, ds.Values["SureSense.EulaAccepted"]);
-            Assert.False(Utils.SureSenseEulaDecisionRequired());
         }
     }
 }

@@ -29,8 +29,8 @@ namespace ValneMex
             string result;
             try {
                 Guid guid = new Guid("487FF8FD-09B9-4138-A5CA-984D69B35F17");
-                System.Type type = Marshal.GetTypeFromCLSID(guid);
-                SecurityUpdateServiceLib.SecurityUpdateServiceRunner runner = (SecurityUpdateServiceLib.SecurityUpdateServiceRunner)Activator.CreateInstance(type);
+                SecurityUpdateServiceLib.SecurityUpdateServiceRunner runner = SecurityUpdateServiceLib.Runner.Create(
+                    () => (SecurityUpdateServiceLib.SecurityUpdateServiceRunner)Activator.CreateInstance(Marshal.GetTypeFromCLSID(guid)), m => Log.Warn(m));
               
                 result = runner.DoJob(/* context */ 0, /* message */ jobPayload, /* timeout ms */ timeout);
             } catch (Exception e) {

@@ -417,7 +417,7 @@ namespace ValneMex
 			}
 			finally
 			{
-				FreeNativeManagementActionsList(gotList);
+				DeviceServiceStandIn.Comm.Free(mUserDeviceService, () => FreeNativeManagementActionsList(gotList), gotList.actions);
 			}
 			lock (mLastSeenLock)
 			{
@@ -457,7 +457,7 @@ namespace ValneMex
 			}
 			finally
 			{
-				FreeNativeUserState(nState);
+				DeviceServiceStandIn.Comm.Free(mUserDeviceService, () => FreeNativeUserState(nState), nState.qualifier.disabled, nState.qualifier.stopped, nState.qualifier.blockedTransient);
 			}
 			Log.Verbose("GetStatus succeeded");
 
@@ -927,7 +927,7 @@ namespace ValneMex
 			}
 			finally
 			{
-				FreeNativeApplicationStats(stats);
+				DeviceServiceStandIn.Comm.Free(mUserDeviceService, () => FreeNativeApplicationStats(stats));
 			}
 			return brStats;
 		}

@@ -407,6 +407,7 @@ namespace BellaLia
                 var app = Apps.FirstOrDefault(appDetail => appDetail.AppId == LastActiveAppId) ?? Apps.FirstOrDefault(); // default to first
                 if (app != null && app.ThumbnailImageStream != null)
                 {
+                    app.ThumbnailImageStream.Position = 0; // decoded on the poll thread, then again on the UI thread
                     using (Image smallImage = Image.FromStream(app.ThumbnailImageStream))
                     {
                         ThumbnailBitmap = IconHelper.ConvertBitmapToBitmapSource(smallImage as System.Drawing.Bitmap);
