@@ -33,36 +33,20 @@ namespace ValneMex
         {
         }
 
-        // Starts a program without the output capture of Call(executable, args, visible): the exit code when
-        // waitForExit, else 0 once started; -1 when it cannot be started.
+        // Starts a program: waiting for it, as Call(executable, args, visible) does (its exit code, and its output when
+        // outputResult); without waiting, as Spawn does (0 once started, -1 when it cannot be started).
         public static ProcessResult Call(String executable, String args, bool outputResult, bool waitForExit, bool visible = false)
         {
-            if (outputResult && waitForExit)
+            if (!waitForExit)
             {
-                return Call(executable, args, visible);
+                return new ProcessResult(Spawn(executable, args, visible) ? 0 : -1);
             }
-            try
+            ProcessResult result = Call(executable, args, visible);
+            if (!outputResult)
             {
-                using (System.Diagnostics.Process p = new System.Diagnostics.Process())
-                {
-                    p.StartInfo.UseShellExecute = false;
-                    p.StartInfo.FileName = executable;
-                    p.StartInfo.Arguments = args;
-                    p.StartInfo.CreateNoWindow = !visible;
-                    p.StartInfo.WindowStyle = visible ? System.Diagnostics.ProcessWindowStyle.Normal : System.Diagnostics.ProcessWindowStyle.Hidden;
-                    if (!p.Start())
-                        return new ProcessResult(-1);
-                    if (!waitForExit)
-                        return new ProcessResult(0);
-                    p.WaitForExit();
-                    return new ProcessResult(p.ExitCode);
-                }
+                result.Output = new string[] { };
             }
-            catch (System.Exception ex)
-            {
-                Log.Error(string.Format("Error - Exception calling process {0} with args {1} - {2}", executable, args, ex));
-            }
-            return new ProcessResult(-1);
+            return result;
         }
     }
 
