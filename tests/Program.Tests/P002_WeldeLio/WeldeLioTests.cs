@@ -311,6 +311,28 @@ namespace Program.Tests.P002_WeldeLio
             }
         }
 
+        private sealed class MalformedChannel : IBrChannel
+        {
+            public void LaunchSecureBrowserFromHostSvr(string url) { }
+            public void HandleBrowserExtensionRequest(string jsonRequest, out string jsonResponse) => jsonResponse = "{not json";
+            public void HandleBrowserExtensionNotification(string jsonEvent) { }
+        }
+
+        // An answer of the host service that is not JSON still gets the extension its answer: category Unknown.
+        [Fact]
+        public void MalformedPhishingCategoryAnswerIsUnknown() => WithWriter(Protocol.Version.V33, (writer, pipe, sent) =>
+        {
+            var store = new DummyConfigObserverLib();
+            var router = new MessageRouter(new MessageDecoder(new MessageReader(pipe)));
+            using (var handler = new IdentityProtectionMessageHandler(new BrowserInfoHandler(store, false), new MalformedChannel(), store,
+                new ConfigReader(new EnvVars(), store, false), router, writer, pipe, Dispatcher.CurrentDispatcher))
+            {
+                Assert.False(handler.HandleMessage(new PhishingCategoryRequestV22Message(11, "https://phish.example.com")));
+            }
+            var answer = (PhishingCategoryResponseV22Message)sent.Last();
+            Assert.Equal("11 Unknown", $"{answer.Id} {answer.Category}");
+        });
+
         [Theory]
         [InlineData(Protocol.Version.V1, Message.Types.ConfigChangedV1)]
         [InlineData(Protocol.Version.V3, Message.Types.ConfigChangedV3)]

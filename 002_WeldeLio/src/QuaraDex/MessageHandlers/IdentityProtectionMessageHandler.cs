@@ -122,7 +122,7 @@ namespace WeldeLio
                     this.Writer.WriteMessage(response);
                     return true;
                 }
-                catch (ArgumentException e)
+                catch (Exception e) when (e is ArgumentException || e is JsonException)
                 {
                     LogUtils.LogError("Failed to parse BrowserExtensionAssistant QueryUrlCategory response", e);
                     this.Writer.WriteMessage(new PhishingCategoryResponseV22Message(messageId, PhishingCategoryResponseV22Message.IPPageCategory.Unknown));
@@ -190,7 +190,7 @@ namespace WeldeLio
                             var response = new AnalyseWebsiteScreenshotResponseV31Message(request, JToken.Parse(beaResponse));
                             this.Writer.WriteMessage(response);
                         }
-                        catch (ArgumentException e)
+                        catch (Exception e) when (e is ArgumentException || e is JsonException)
                         {
                             LogUtils.LogError("Failed to parse BrowserExtensionAssistant AnalyseWebsiteScreenshot response", e);
                             this.Writer.WriteMessage(
