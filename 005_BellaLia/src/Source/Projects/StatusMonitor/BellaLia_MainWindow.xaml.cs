@@ -307,7 +307,7 @@ namespace BellaLia
 				// Snap to right of screen
 				var wpfTopPoint = RealPixelsToWpf (this, new Point (0.0, Top));
 				var wpfTop = wpfTopPoint.Y;
-				var pixelPos = RealPixelsFromWpf (this, new Point (closestScreen.WorkingArea.Right, wpfTop));
+				var pixelPos = RealPixelsToWpf (this, new Point (closestScreen.WorkingArea.Right, wpfTop));
 				Left = pixelPos.X - Width;
 			}
 			if (!IsLeftTopCornerOnAScreen ())
@@ -321,7 +321,7 @@ namespace BellaLia
 				// Snap to left of screen
 				var wpfTopPoint = RealPixelsToWpf (this, new Point (0.0, Top));
 				var wpfTop = wpfTopPoint.Y;
-				var pixelPos = RealPixelsFromWpf (this, new Point (closestScreen.WorkingArea.Left, wpfTop));
+				var pixelPos = RealPixelsToWpf (this, new Point (closestScreen.WorkingArea.Left, wpfTop));
 				Left = pixelPos.X;
 			}
 		}
