@@ -14,7 +14,9 @@ namespace Utils
         public static String QuoteString(String value)
         {
             String quote = "\"";
-            return $"{quote}{EscapeCharacter(value, quote)}{quote}";
+            String escaped = EscapeCharacter(value, quote);
+            int trailing = escaped.Length - escaped.TrimEnd('\\').Length;
+            return $"{quote}{escaped}{new String('\\', trailing)}{quote}";
         }
     }
 }
