@@ -31,7 +31,7 @@ namespace Utils
 
         public static String GetServersDirPath()
         {
-            var hklm = Registry.LocalMachine;
+            var hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
             var version = GetVSentryVersion(hklm);
             var stateKeyName = $"SOFTWARE\\Bralara\\vSentry\\{version}\\State";
             using (var stateKey = hklm.OpenSubKey(stateKeyName))
