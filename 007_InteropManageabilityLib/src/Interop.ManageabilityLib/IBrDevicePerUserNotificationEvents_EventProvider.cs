@@ -217,7 +217,13 @@ namespace ManageabilityLib
 
         ~IBrDevicePerUserNotificationEvents_EventProvider()
         {
-            Cleanup();
+            try
+            {
+                Cleanup();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         // Unadvises every sink helper and releases the connection point (what tlbimp's Finalize does).
