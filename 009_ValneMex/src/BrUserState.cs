@@ -220,7 +220,7 @@ namespace ValneMex
 		public override string ToString()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (BlockedPermanentFlags reason in Reasons)
+			foreach (BlockedPermanentFlags reason in Reasons ?? Enumerable.Empty<BlockedPermanentFlags>())
 			{
 				sb.AppendFormat("{0}, ", reason);
 			}
@@ -333,7 +333,7 @@ namespace ValneMex
 		public override string ToString()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (BlockedTransientFlags reason in Reasons)
+			foreach (BlockedTransientFlags reason in Reasons ?? Enumerable.Empty<BlockedTransientFlags>())
 			{
 				sb.AppendFormat("{0}, ", reason);
 			}

@@ -170,6 +170,13 @@ namespace Program.Tests.P009_ValneMex
             Assert.Equal(!needsReboot, state.AllowInitialization());
         }
 
+        // The state poll logs every new state: one whose qualifier cannot be read has no reasons to list.
+        [Theory]
+        [InlineData(UserStateType.BlockedPermanent)]
+        [InlineData(UserStateType.BlockedTransient)]
+        public void BlockedStateWithoutQualifierDescribesItself(UserStateType type) =>
+            Assert.EndsWith("[Reasons: ]", BrUserState.MarshalState(State(type)).ToString());
+
         [Fact]
         public void NoTemplateStateKeepsTheLastFailure()
         {
