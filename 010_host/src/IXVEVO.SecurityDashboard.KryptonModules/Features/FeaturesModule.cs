@@ -87,7 +87,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Features
         {
             if ((CppLibs.IsEnterpriseProduct()
                 || mIsRetailDemoMode) 
-                && !CppLibs.GetPropertyBoolean("UserInteraction.ShowSendReportButton"))
+                && CppLibs.GetPropertyBoolean("UserInteraction.ShowSendReportButton"))
             {
                 mSuiteFeatureProvider.Enable(SuiteFeatureFlags.ShowSendReportButton);
             }
