@@ -689,7 +689,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
                 UpdateScanStatus();
                 UpdateQuickActions();
 
-                mFirstUpdate = false;
+                mFirstUpdate = mSureSenseService == null || !mSureSenseService.IsReady();
             }
             catch (Exception exception)
             {
