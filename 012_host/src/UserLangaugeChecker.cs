@@ -68,7 +68,13 @@ namespace QuaraTec
             if (mEventWatcher != null)
             {
                 mEventWatcher.Stop();
+                mEventWatcher.Dispose();
                 mEventWatcher = null;
+            }
+            if (mUserLanguageCheckTimer != null)
+            {
+                mUserLanguageCheckTimer.Dispose();
+                mUserLanguageCheckTimer = null;
             }
         }
 
