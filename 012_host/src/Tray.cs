@@ -82,12 +82,12 @@ namespace QuaraTec
             bool blockedForPendingReboot = false;
             if (state is BrUserStateBlockedTransient)
             {
-                blockedForPendingReboot = (state as BrUserStateBlockedTransient).Reasons.Contains(ManageabilityLib.BlockedTransientFlags.PendingReboot);
+                blockedForPendingReboot = (state as BrUserStateBlockedTransient).Reasons?.Contains(ManageabilityLib.BlockedTransientFlags.PendingReboot) == true;
             }
             bool prevBlockedForPendingReboot = false;
             if (prevState is BrUserStateBlockedTransient)
             {
-                prevBlockedForPendingReboot = (prevState as BrUserStateBlockedTransient).Reasons.Contains(ManageabilityLib.BlockedTransientFlags.PendingReboot);
+                prevBlockedForPendingReboot = (prevState as BrUserStateBlockedTransient).Reasons?.Contains(ManageabilityLib.BlockedTransientFlags.PendingReboot) == true;
             }
             if (prevBlockedForPendingReboot && (!blockedForPendingReboot))
             {

@@ -351,14 +351,14 @@ namespace QuaraTec
             if (state is BrUserStateBlockedTransient)
             {
                 transientReason = (state as BrUserStateBlockedTransient).Reasons
-                    .Contains(BlockedTransientFlags.RestartRequired);
+                    ?.Contains(BlockedTransientFlags.RestartRequired) == true;
             }
 
             bool prevReason = false;
             if (prevState is BrUserStateBlockedTransient)
             {
                 prevReason = (prevState as BrUserStateBlockedTransient).Reasons
-                    .Contains(BlockedTransientFlags.RestartRequired);
+                    ?.Contains(BlockedTransientFlags.RestartRequired) == true;
             }
 
             if (prevReason && !transientReason)
