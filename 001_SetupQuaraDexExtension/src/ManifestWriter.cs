@@ -33,7 +33,7 @@ namespace SetupQuaraDexExtension
                 
                 // Update ID. Field name differs by manifest version.
                 var manifestVersion = JsonUtils.ReadIntField(manifest, "manifest_version");
-                var errorVersion = new Dictionary<int, string>
+                var idFieldByManifestVersion = new Dictionary<int, string>
                 {
                     {
                         2, "applications"
@@ -43,9 +43,9 @@ namespace SetupQuaraDexExtension
                     }
                 };
                 
-                var applications = JsonUtils.ReadField(manifest, errorVersion[manifestVersion]);
+                var applications = JsonUtils.ReadField(manifest, idFieldByManifestVersion[manifestVersion]);
                 applications["gecko"]["id"] = extensionId;
-                JsonUtils.WriteField(manifest, errorVersion[manifestVersion], applications);
+                JsonUtils.WriteField(manifest, idFieldByManifestVersion[manifestVersion], applications);
                 
                 JsonUtils.WriteJsonFile(manifestPath, manifest);
             }
