@@ -42,8 +42,8 @@ namespace SetupQuaraDexExtension
         private string TranslateHashToExtensionId(string hexEncodedHash)
         {
             hexEncodedHash = hexEncodedHash.ToLower();
-            var buffer = new byte[extensionIdLengthBytes * 2];
-            for (var i = 0; i < (extensionIdLengthBytes * 2); i++)
+            var buffer = new byte[extensionIdLengthNibbles];
+            for (var i = 0; i < extensionIdLengthNibbles; i++)
             {
                 var hexNibble = hexEncodedHash[i];
                 var lowerNibble = (int)'a' + HexNibbleToInt(hexNibble);
