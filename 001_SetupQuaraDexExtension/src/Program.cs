@@ -59,8 +59,7 @@ namespace SetupQuaraDexExtension
             {
                 return defaultValue();
             }
-            var kvpValue = keyValueOption.Substring(valueStartIndex);
-            return kvpValue;
+            return keyValueOption.Substring(valueStartIndex);
         }
 
         private static string ReadBRSEnvVar()
