@@ -65,8 +65,8 @@ class Processes
     {
         var process = Process.GetCurrentProcess();
         var info = new ProcessBasicInformation();
-        int less = Marshal.SizeOf(info);
-        int status = NtQueryInformationProcess(process.Handle, ProcessInfoClass.BasicInformation, ref info, less, out _);
+        int infoSize = Marshal.SizeOf(info);
+        int status = NtQueryInformationProcess(process.Handle, ProcessInfoClass.BasicInformation, ref info, infoSize, out _);
         if (status != 0)
         {
             Console.Error.WriteLine("NtQueryInformationProcess failed with status" + status.ToString());
