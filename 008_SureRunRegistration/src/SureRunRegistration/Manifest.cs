@@ -68,10 +68,10 @@ class Manifest
                 return command.Substring(1, end - 1);
             }
         }
-        int simple = command.IndexOf(termination);
-        if (simple != -1)
+        int terminationIndex = command.IndexOf(termination);
+        if (terminationIndex != -1)
         {
-            return command.Substring(0, simple);
+            return command.Substring(0, terminationIndex);
         }
         return command;
     }

@@ -43,9 +43,9 @@ class Program
 
         // We're using parent checking as a security measure because we know the parent should be the MSI installer
         // or the monitored service.
-        var commonPath = Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
+        var systemX86Path = Environment.GetFolderPath(Environment.SpecialFolder.SystemX86);
         var possibleMsiexecPath = Path.GetFullPath(Path.Combine(Environment.SystemDirectory, "msiexec.exe"));
-        var x86Msiexec = Path.GetFullPath(Path.Combine(commonPath, "msiexec.exe"));
+        var x86Msiexec = Path.GetFullPath(Path.Combine(systemX86Path, "msiexec.exe"));
         var serverPath = man.ServicePath ?? possibleMsiexecPath;
         var clientPath = serverPath.Replace("BemSvc.exe", "BrService.exe");
         var parentPath = Processes.GetParentProcessPath();
