@@ -38,22 +38,22 @@ namespace BrDownloadManager {
 
 		private void MainAppWindow_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
-			double ActualWidth = FileTable.ActualWidth - 32 - 198;
+			double availableWidth = FileTable.ActualWidth - 32 - 198;
 			GridView gView = (GridView)FileTable.View;
 			gView.Columns[2].Width = 198;
-			double heightLeft;
+			double nameColumnShare;
 			if (CppLibs.GetPropertyBoolean("Browser.IEDownloadBlockOpenFolder"))
 			{
 				gView.Columns[1].Width = 0;
-				heightLeft = 1;
+				nameColumnShare = 1;
 			}
 			else
 			{
-				gView.Columns[1].Width = ActualWidth * 0.4 < 32 ? 32 : ActualWidth * 0.4;
-				heightLeft = .6;
+				gView.Columns[1].Width = availableWidth * 0.4 < 32 ? 32 : availableWidth * 0.4;
+				nameColumnShare = .6;
 			}
 
-			gView.Columns[0].Width = ActualWidth * heightLeft < 32 ? 32 : ActualWidth * heightLeft;
+			gView.Columns[0].Width = availableWidth * nameColumnShare < 32 ? 32 : availableWidth * nameColumnShare;
 		}
 
 		private void MainAppWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
