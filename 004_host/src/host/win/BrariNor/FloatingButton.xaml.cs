@@ -433,8 +433,8 @@ namespace BrariNor
          */
         private void SavePosition()
         {
-            var feature = ((int)this.mDockedEdges << 16) | checked((int)(this.mOwnerOffsetRatio * 0xffff));
-            CppLibs.SetProperty("Untrusted.SecureViewButtonPosition", feature, CppLibs.PropertyType.Client);
+            var position = ((int)this.mDockedEdges << 16) | checked((int)(this.mOwnerOffsetRatio * 0xffff));
+            CppLibs.SetProperty("Untrusted.SecureViewButtonPosition", position, CppLibs.PropertyType.Client);
         }
 
         private const uint kTrustFileID = 401;
