@@ -263,7 +263,7 @@ namespace BrariNor
                 if (!this.menuPopup.IsOpen)
                 {
                     LogWithAppId.Verbose(AppId, "Button clicked - opening menuPopup");
-                    DeviceService.ReportSecureViewButtonInteraction("svbutton_click");
+                    DeviceService.ReportSecureViewButtonInteraction(Interaction.ButtonClick);
                     this.menuPopup.IsOpen = true;
                 }
 
