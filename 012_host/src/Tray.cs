@@ -27,7 +27,7 @@ namespace QuaraTec
         CustomReminder mCustomReminder;
         StatsReminder mStatsReminder;
         UserPresenceTracker mUserPresenceTracker = new UserPresenceTracker();
-        UserLangaugeChecker mUserLanguageChecker;
+        UserLanguageChecker mUserLanguageChecker;
 
         [System.Runtime.InteropServices.DllImport("BrDeviceServiceComm.dll", CallingConvention = System.Runtime.InteropServices.CallingConvention.StdCall)]
         protected static extern
@@ -51,7 +51,7 @@ namespace QuaraTec
             mUpgradeRebootReminder = new UpgradeRebootReminder(ShowUpgradeRebootReminder, HideUpgradeRebootReminder, mUserPresenceTracker);
             mCustomReminder = new CustomReminder(ShowCustomReminder, mUserPresenceTracker);
             mStatsReminder = new StatsReminder(ShowStatsReminder, mUserPresenceTracker);
-            mUserLanguageChecker = new UserLangaugeChecker();
+            mUserLanguageChecker = new UserLanguageChecker();
         }
 
         static bool ShowReminderPopups()

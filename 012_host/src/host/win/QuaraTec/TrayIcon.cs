@@ -74,7 +74,7 @@ namespace QuaraTec
         // class to help with the Sure Sense upgrade EULA popup window
         private SureSenseUpgradeEulaReminder mSureSenseUpgradeEulaReminder;
 
-        private UserLangaugeChecker mUserLanguageChecker;
+        private UserLanguageChecker mUserLanguageChecker;
 
         public TrayIcon()
         {
@@ -91,7 +91,7 @@ namespace QuaraTec
             mUpgradeRebootReminder = new UpgradeRebootReminder(ShowUpgradeRebootReminder, HideUpgradeRebootReminder);
             mSureSenseUpgradeEulaReminder = new SureSenseUpgradeEulaReminder(ShowSureSenseUpgradeEulaReminder, HideSureSenseUpgradeEulaReminder);
 
-            mUserLanguageChecker = new UserLangaugeChecker();
+            mUserLanguageChecker = new UserLanguageChecker();
         }
 
         private static UILevel GetUILevel()

@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 
 namespace QuaraTec
 {
-    public class UserLangaugeChecker : IDisposable
+    public class UserLanguageChecker : IDisposable
     {
         [DllImport("BrAppLanguage.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall)]
         static extern
@@ -19,7 +19,7 @@ namespace QuaraTec
         System.Threading.Timer mUserLanguageCheckTimer;
         ManagementEventWatcher mEventWatcher;
 
-        public UserLangaugeChecker()
+        public UserLanguageChecker()
         {
             int userLanguageCheckPeriod = ValneMex.CppLibs.GetPropertyInteger("vSentry.CheckUserLanguagesPeriod");
             if (userLanguageCheckPeriod > 0)
@@ -52,7 +52,7 @@ namespace QuaraTec
             }
         }
 
-        ~UserLangaugeChecker()
+        ~UserLanguageChecker()
         {
             Dispose(false);
         }
