@@ -42,8 +42,8 @@ namespace QuaraTec
             int firstCheckTimeSeconds = CppLibs.GetPropertyInteger("UserInteraction.FirstCustomPopupCheckTime");
             if (firstCheckTimeSeconds == 0)
             {
-                long firstCheckTimeMsec = Helpers.DateTimeToUnixTime(DateTime.UtcNow);
-                firstCheckTimeSeconds = (int) firstCheckTimeMsec;
+                long nowUnixSeconds = Helpers.DateTimeToUnixTime(DateTime.UtcNow);
+                firstCheckTimeSeconds = (int) nowUnixSeconds;
                 CppLibs.SetProperty("UserInteraction.FirstCustomPopupCheckTime", firstCheckTimeSeconds);
             }
             mWelcomeReminder = new WelcomeReminder(ShowWelcomeReminder);
