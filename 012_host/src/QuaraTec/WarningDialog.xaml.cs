@@ -82,9 +82,9 @@ namespace QuaraTec
 
         public void Popup()
         {
-            var topleft = Tray.GetOffscreenBottomRight();
-            this.Left = topleft.X;
-            this.Top = topleft.Y;
+            var offscreenBottomRight = Tray.GetOffscreenBottomRight();
+            this.Left = offscreenBottomRight.X;
+            this.Top = offscreenBottomRight.Y;
 
             this.Show();
             this.WindowState = WindowState.Normal;
@@ -94,10 +94,10 @@ namespace QuaraTec
             if ((source != null) && (source.CompositionTarget != null))
             {
                 System.Windows.Media.Matrix m = source.CompositionTarget.TransformFromDevice;
-                System.Windows.Point dpiTransformedSize = m.Transform(Tray.GetPrimaryScreenBottomRight());
+                System.Windows.Point bottomRight = m.Transform(Tray.GetPrimaryScreenBottomRight());
 
-                this.Left = dpiTransformedSize.X - this.ActualWidth - 3;
-                this.Top = dpiTransformedSize.Y - this.ActualHeight - 3;
+                this.Left = bottomRight.X - this.ActualWidth - 3;
+                this.Top = bottomRight.Y - this.ActualHeight - 3;
             }
 
             Activate();
