@@ -299,12 +299,12 @@ namespace QuaraTec
             long sureSenseFilesScanned = 0;
             int sureSenseAlerts = 0;
             int sureSenseAlertsRecent = 0;
-            using (SureSenseInterfaceService sssis = new SureSenseInterfaceService())
+            using (SureSenseInterfaceService sureSense = new SureSenseInterfaceService())
             {
-                sssis.Fetch();
-                sureSenseFilesScanned = sssis.TotalFilesScanned();
-                var quarantineInfo = sssis.GetQuarantineInfo();
-                var behProtectionInfo = sssis.GetBehaviouralProtectionInfo();
+                sureSense.Fetch();
+                sureSenseFilesScanned = sureSense.TotalFilesScanned();
+                var quarantineInfo = sureSense.GetQuarantineInfo();
+                var behProtectionInfo = sureSense.GetBehaviouralProtectionInfo();
                 sureSenseAlerts = quarantineInfo.Count + behProtectionInfo.Count;
                 foreach( var x in quarantineInfo)
                 {
