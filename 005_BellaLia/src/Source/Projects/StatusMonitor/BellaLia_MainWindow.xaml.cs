@@ -88,11 +88,11 @@ namespace BellaLia
 				VmDetailsMemory.ItemsSource = mVmDetails;
 			}
 
-			SortableGroup threadStackGroup = null;
-			SortableGroup uVmGroup = null;
+			SortableGroup vmGroup = null;
+			SortableGroup appGroup = null;
 			if (mMode == Mode.Easy)
 			{
-				threadStackGroup = new SortableGroup (
+				vmGroup = new SortableGroup (
 					"VmId", System.ComponentModel.ListSortDirection.Descending,
 					new List<ItemsControl>
 					{
@@ -101,7 +101,7 @@ namespace BellaLia
 			}
 			else
 			{
-				threadStackGroup = new SortableGroup (
+				vmGroup = new SortableGroup (
 					"VmId", System.ComponentModel.ListSortDirection.Descending,
 					new List<ItemsControl>
 					{
@@ -110,7 +110,7 @@ namespace BellaLia
 						VmDetailsMemory
 					});
 
-				uVmGroup = new SortableGroup (
+				appGroup = new SortableGroup (
 					"ProxyId", System.ComponentModel.ListSortDirection.Descending,
 					new List<ItemsControl>
 					{
@@ -128,9 +128,9 @@ namespace BellaLia
 
 			if (mMode != Mode.Easy)
 			{
-				AppDetailsGeneral.View = GenerateColumns ((Style)Resources["LeftAlignHeader"], uVmGroup, AppDetail.ColumnDescriptions ());
-				VmDetailsActivity.View = GenerateColumns ((Style)Resources["LeftAlignHeader"], threadStackGroup, VmDetail.ActivityColumnDescriptions ());
-				VmDetailsMemory.View = GenerateColumns ((Style)Resources["LeftAlignHeader"], threadStackGroup, VmDetail.MemoryColumnDescriptions ());
+				AppDetailsGeneral.View = GenerateColumns ((Style)Resources["LeftAlignHeader"], appGroup, AppDetail.ColumnDescriptions ());
+				VmDetailsActivity.View = GenerateColumns ((Style)Resources["LeftAlignHeader"], vmGroup, VmDetail.ActivityColumnDescriptions ());
+				VmDetailsMemory.View = GenerateColumns ((Style)Resources["LeftAlignHeader"], vmGroup, VmDetail.MemoryColumnDescriptions ());
 
 				BindActionToCtrlPlusKey (Key.P, ToggleVisibleAppActivity);
 				BindActionToCtrlPlusKey (Key.N, ToggleVisibleVmActivity);
