@@ -16,7 +16,7 @@ namespace ManageabilityLib
             IConnectionPoint pConnectionPoint = null;
             Guid IID_IBrDevicePerUserNotificationEvents = new Guid(new byte[] { 0x97, 0xc2, 0x35, 0xac, 0x70, 0x0a, 0xb6, 0x4b, 0xbb, 0x02, 0x70, 0x6e, 0xbb, 0xb7, 0x73, 0x88 });
             ((IConnectionPointContainer)m_wkConnectionPointContainer.Target).FindConnectionPoint(ref IID_IBrDevicePerUserNotificationEvents, out pConnectionPoint);
-            m_ConnectionPoint = (IConnectionPoint)pConnectionPoint;
+            m_ConnectionPoint = pConnectionPoint;
             m_aEventSinkHelpers = new ArrayList();
         }
 
