@@ -327,7 +327,7 @@ namespace BellaLia
             BasicState = info.BasicState;
             DetailState = info.DetailState;
             State = info.DetailState.ToString().Replace("VMDetailState", "");
-            ShowThumbnail = !info.IsIdle && !info.Suspicious && ActiveType != 0 && info.DetailState != VMDetailState.VMDetailStateReverting && info.DetailState != VMDetailState.VMDetailStateAppContainerUpdate && info.DetailState != VMDetailState.VMDetailStateStopping;
+            ShowThumbnail = !info.IsIdle && !info.Suspicious && ActiveType != AppType.AppTypeUnknown && info.DetailState != VMDetailState.VMDetailStateReverting && info.DetailState != VMDetailState.VMDetailStateAppContainerUpdate && info.DetailState != VMDetailState.VMDetailStateStopping;
 
             UpTime = UpTimeString(info.IsIdle, info.FirstActivationTimeSpan);
 
