@@ -198,7 +198,7 @@ namespace QuaraTec
         private void HideWelcomeReminder()
         {
             WindowsNotification.RemoveToast("welcomeReminder");
-            mWelcomeCheckTimer.Change(-1, -1);
+            mWelcomeCheckTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         public void RebootReminderClicked()

@@ -36,7 +36,7 @@ namespace QuaraTec
             mShowReminder();
             if (mTimer != null)
             {
-                mTimer.Change(-1, -1);
+                mTimer.Change(Timeout.Infinite, Timeout.Infinite);
             }
             return true;
         }

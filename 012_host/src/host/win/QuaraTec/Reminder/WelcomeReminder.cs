@@ -18,7 +18,7 @@ namespace QuaraTec
             if (!CppLibs.ShouldShowWelcomeDialog()) { return; }
 
             long intervalMs = 75  /* minutes */ * 60 * 1000;
-            mTimer = new Timer(ReminderCallback, null, intervalMs, -1);
+            mTimer = new Timer(ReminderCallback, null, intervalMs, Timeout.Infinite);
         }
 
         public void ReminderCallback(object o)
