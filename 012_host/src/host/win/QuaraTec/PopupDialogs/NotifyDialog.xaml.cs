@@ -41,7 +41,7 @@ namespace QuaraTec
             ThemeHelper.SetCustomDialogStyles(Resources);
         }
 
-        // MB7164: the timing of the delay between calling ShowDialog and actually showing the dialog
+        // The timing of the delay between calling ShowDialog and actually showing the dialog
         // sometimes causes the app to crash (I suspect
         // because we haven't finished setting up the ResourceDictionary, and we can't delay it 
         // because it's in the implementation of 'InitializeComponent').
