@@ -166,9 +166,9 @@ namespace ValneMex
         {
             EnsureDS();
 
-            int is_managed;
-            mLocalDS.GetIsCommonController(out is_managed);
-            return is_managed != 0;
+            int is_common_controller;
+            mLocalDS.GetIsCommonController(out is_common_controller);
+            return is_common_controller != 0;
         }
 
         public static bool IsProductActivated()
@@ -585,9 +585,9 @@ namespace ValneMex
         {
             EnsureDS();
 
-            int inferred;
-            mLocalDS.HasRequiredWebView2Runtime(out inferred);
-            return inferred != 0;
+            int has_runtime;
+            mLocalDS.HasRequiredWebView2Runtime(out has_runtime);
+            return has_runtime != 0;
         }
 
         public static bool IsRetailDemoMode()
