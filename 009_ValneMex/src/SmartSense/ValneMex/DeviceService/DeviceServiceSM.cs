@@ -797,11 +797,11 @@ namespace ValneMex
 				return new BrHealthStatus(BrHealth.Unknown);
 			}
 
-			bool ahead = lastState is BrUserStateBlocked;
+			bool blocked = lastState is BrUserStateBlocked;
 			bool disabled = lastState.IsDisabled;
 			BrUserStateNoTemplate noTemplateState = lastState as BrUserStateNoTemplate;
 			bool noTemplateStateLastTemplateFailed = noTemplateState != null && noTemplateState.Status != null && noTemplateState.Status.Failed;
-			if (BrHealthStatus.IsPreparingForFirstUse() && !ahead && !disabled && !noTemplateStateLastTemplateFailed)
+			if (BrHealthStatus.IsPreparingForFirstUse() && !blocked && !disabled && !noTemplateStateLastTemplateFailed)
 			{
 				return new BrHealthStatus(BrHealthMaintenanceReason.PreparingForFirstUse);
 			}
