@@ -533,7 +533,7 @@ namespace ValneMex
 			catch (Exception ex)
 			{
 				COMException ce = ex as COMException;
-				if (ce != null && ce.ErrorCode == 1168)
+				if (ce != null && ce.ErrorCode == Constants.Win.ERROR_NOT_FOUND)
 				{
 					if (mLoggingNoTemplate)
 					{
@@ -670,7 +670,7 @@ namespace ValneMex
 		private bool HandleUnavailableEx(Exception ex)
 		{
 			COMException ce = ex as COMException;
-			if (ce != null && ce.ErrorCode == -2147221021)
+			if (ce != null && ce.ErrorCode == Constants.Win.MK_E_UNAVAILABLE)
 			{
 				if (mLoggingNoService)
 				{
