@@ -1254,11 +1254,9 @@ namespace ValneMex
         public static bool ShowSecureBrowserIntegration()
         {
             bool hasApp = Utils.HasAppPackInstance("chrome");
-            bool hasParam = (BrowserChromeSupport.BrowserChromeEnabled == (BrowserChromeSupport)CppLibs.GetPropertyInteger("Browser.Chrome"));
-            bool noSonChrome = CppLibs.GetPropertyBoolean("Browser.ChromeRedirect");
-            bool showSecureBrowserIntegration = (hasApp && hasParam && !noSonChrome);
-
-            return showSecureBrowserIntegration;
+            bool chromeEnabled = (BrowserChromeSupport.BrowserChromeEnabled == (BrowserChromeSupport)CppLibs.GetPropertyInteger("Browser.Chrome"));
+            bool chromeRedirect = CppLibs.GetPropertyBoolean("Browser.ChromeRedirect");
+            return hasApp && chromeEnabled && !chromeRedirect;
         }
 
         public static String SureAccessRunningVersion()
