@@ -142,33 +142,33 @@ namespace ValneMex
                 return "";
             }
 
-            string args;
+            string format;
             string value;
 
             CultureInfo culture = CultureInfo.InvariantCulture;
 
             if (bytes < 2048)
             {
-                args = Properties.Resources.Size_Bytes_Fmt;
+                format = Properties.Resources.Size_Bytes_Fmt;
                 value = bytes.ToString();
             }
             else if (bytes < 2 * 512 * 1024)
             {
-                args = Properties.Resources.Size_KB_Fmt;
+                format = Properties.Resources.Size_KB_Fmt;
                 value = (bytes / 1024.0).ToString("F1", culture);
             }
             else if (bytes < 2 * 512 * 1048576)
             {
-                args = Properties.Resources.Size_MB_Fmt;
+                format = Properties.Resources.Size_MB_Fmt;
                 value = (bytes / 1048576.0).ToString("F2", culture);
             }
             else
             {
-                args = Properties.Resources.Size_GB_Fmt;
+                format = Properties.Resources.Size_GB_Fmt;
                 value = (bytes / 1073741824.0).ToString("F3", culture);
             }
 
-            return string.Format(args, value);
+            return string.Format(format, value);
         }
 
         public static Visibility BoolToVisiblity(this bool visible)
