@@ -384,14 +384,14 @@ namespace ValneMex
 
         public static string SplitStringLines(this string str)
         {
-            const string openTag = "<br/>";
+            const string lineBreakTag = "<br/>";
 
             if (string.IsNullOrEmpty(str))
             {
                 return str;
             }
             
-            str = str.Replace(openTag, Environment.NewLine);
+            str = str.Replace(lineBreakTag, Environment.NewLine);
             return str;
         }
 
