@@ -313,21 +313,21 @@ namespace ValneMex
 
         public static void OpenFile(string filePath)
         {
-            ValneMex.Utils.Call(filePath, "", true /* quoteArgs */, true);
+            ValneMex.Utils.Call(filePath, "", true /* visible */, true);
         }
 
         public static void OpenFileLocation(string directory)
         {
             String explorer = System.IO.Path.Combine(Environment.ExpandEnvironmentVariables("%SystemRoot%"), "explorer.exe");
 
-            ValneMex.Utils.Call(explorer, "\"" + directory + "\"", false /* quoteArgs */, false);
+            ValneMex.Utils.Call(explorer, "\"" + directory + "\"", false /* visible */, false);
         }
 
         public static void OpenFileLocationAndSelect(string filePath)
         {
             String explorer = System.IO.Path.Combine(Environment.ExpandEnvironmentVariables("%SystemRoot%"), "explorer.exe");
 
-            ValneMex.Utils.Call(explorer, "/select,\"" + filePath + "\"", false /* quoteArgs */, false);
+            ValneMex.Utils.Call(explorer, "/select,\"" + filePath + "\"", false /* visible */, false);
         }
 
         public static string GetWinErrorMessage(int value)
