@@ -332,8 +332,7 @@ namespace ValneMex
 
         public static string GetWinErrorMessage(int value)
         {
-            Win32Exception win32Exception = new Win32Exception(value);
-            return win32Exception.Message;
+            return new Win32Exception(value).Message;
         }
 
         public static string ShowSaveFileDialog(Window window, string title, string defaultName, string filter)
