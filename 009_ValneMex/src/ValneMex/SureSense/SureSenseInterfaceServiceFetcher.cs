@@ -35,7 +35,7 @@ namespace ValneMex
 			}
 
 			mSuppressErrorLogging = false;
-			return unk as ISureSenseInterface;
+			return unk;
 		}
 		
 		public bool FetchSureSenseService()
