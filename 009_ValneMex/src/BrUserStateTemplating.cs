@@ -102,19 +102,19 @@ namespace ValneMex
 			{
 				ProgressState = TemplateProgressState.CurrentUserTemplatePausedInProgress;
 			}
-			else if (((int)overall.state & 2) == 2)
+			else if ((overall.state & OverallTemplateCreateStateFlags.OverallTemplateCreateStateInProgress) != 0)
 			{
 				ProgressState = TemplateProgressState.OtherUserTemplateInProgress;
 			}
-			else if (((int)overall.state & 8) == 8)
+			else if ((overall.state & OverallTemplateCreateStateFlags.OverallTemplateCreateStateCanceling) != 0)
 			{
 				ProgressState = TemplateProgressState.OtherUserTemplateCancelling;
 			}
-			else if (((int)overall.state & 256) == 256)
+			else if ((overall.state & OverallTemplateCreateStateFlags.OverallTemplateCreateStatePausedPending) != 0)
 			{
 				ProgressState = TemplateProgressState.OtherUserTemplatePausedQueued;
 			}
-			else if (((int)overall.state & 128) == 128)
+			else if ((overall.state & OverallTemplateCreateStateFlags.OverallTemplateCreateStatePausedInProgress) != 0)
 			{
 				ProgressState = TemplateProgressState.OtherUserTemplatePausedInProgress;
 			}
