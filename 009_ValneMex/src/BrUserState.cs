@@ -166,7 +166,7 @@ namespace ValneMex
 
 		protected void UpdateReasons(Int32 reasons)
 		{
-			if (CppLibs.GetPropertyInteger("vSentry.QuarantineOnly") == 1)
+			if (CppLibs.GetPropertyInteger("vSentry.QuarantineOnly") == BrConfigNames.vSentryQuarantineOnly_Enabled)
 			{
 				reasons = 0;
 			}
@@ -236,7 +236,7 @@ namespace ValneMex
 
 		protected void UpdateReasons(Int32 reasons)
 		{
-			if (CppLibs.GetPropertyInteger("vSentry.QuarantineOnly") == 1)
+			if (CppLibs.GetPropertyInteger("vSentry.QuarantineOnly") == BrConfigNames.vSentryQuarantineOnly_Enabled)
 			{
 				reasons &= 519;
 			}
