@@ -35,7 +35,7 @@ namespace ValneMex
             var platformWindow = new WindowInteropHelper(w).Handle;
 
             DWMWINDOWATTRIBUTE attribute = DWMWINDOWATTRIBUTE.DWMWA_WINDOW_CORNER_PREFERENCE;
-            uint attributeData = 2u;
+            uint attributeData = (uint)DWM_WINDOW_CORNER_PREFERENCE.DWMWCP_ROUND;
 
             DwmSetWindowAttribute(platformWindow, attribute, ref attributeData, 4);
         }
