@@ -1281,7 +1281,7 @@ namespace ValneMex
                 return false;
             }
 
-            if (CppLibs.GetPropertyInteger("SureSense.Enabled") == 0)
+            if (CppLibs.GetPropertyInteger("SureSense.Enabled") == (int)SureSenseEnabledMode.Disabled)
             {
                 return false;
             }
