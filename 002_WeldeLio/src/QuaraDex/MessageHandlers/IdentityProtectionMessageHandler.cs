@@ -27,7 +27,7 @@ namespace WeldeLio
         /// Separate worker thread for screenshot analysis requests, to avoid blocking main thread
         /// for time-consuming work.
         /// </summary>
-        private DispatcherThread WebSiteScreenshotAnalyisWorker { get; }
+        private DispatcherThread WebSiteScreenshotAnalysisWorker { get; }
 
         private bool? extensionReportedRunning = null;
 
@@ -48,7 +48,7 @@ namespace WeldeLio
             this.Writer = writer;
             this.MainThreadDispatcher = mainThreadDispatcher;
 
-            this.WebSiteScreenshotAnalyisWorker = new DispatcherThread("WebSiteScreenshotAnalyisWorker");
+            this.WebSiteScreenshotAnalysisWorker = new DispatcherThread("WebSiteScreenshotAnalyisWorker");
 
             configReader.OnConfigUpdated += (newConfig) =>
             {
@@ -176,7 +176,7 @@ namespace WeldeLio
         }
         public override bool HandleMessage(AnalyseWebsiteScreenshotRequestV31Message request)
         {
-            this.WebSiteScreenshotAnalyisWorker.RunOnThread(() =>
+            this.WebSiteScreenshotAnalysisWorker.RunOnThread(() =>
             {
                 int messageId = request.Id; // Used for Failure response
                 try
@@ -272,7 +272,7 @@ namespace WeldeLio
         {
             try
             {
-                this.WebSiteScreenshotAnalyisWorker.Dispose();
+                this.WebSiteScreenshotAnalysisWorker.Dispose();
             }
             catch (Exception)
             {
