@@ -60,7 +60,7 @@ namespace WeldeLio
             HandleOutstandingRequests();
         }
 
-        private void SendReponse(int requestId)
+        private void SendResponse(int requestId)
         {
             if (Writer.Handshaken)
             {
@@ -86,7 +86,7 @@ namespace WeldeLio
             }
             foreach (int requestId in OutstandingRequests)
             {
-                SendReponse(requestId);
+                SendResponse(requestId);
             }
             OutstandingRequests = new List<int>(); // clear
             EnabledFeaturesDidChange = false;
@@ -105,7 +105,7 @@ namespace WeldeLio
 
             if (message.RespondImmediately)
             {
-                SendReponse(requestId);
+                SendResponse(requestId);
             }
             else
             {
