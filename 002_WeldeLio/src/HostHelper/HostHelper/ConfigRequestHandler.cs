@@ -217,8 +217,8 @@ namespace WeldeLio
                 bool secureBrowserRedirectTrustedSites = Config.SecureBrowserRedirectTrustedSites
                     .GetValueOr(falseDefault);
 
-                ConfigChangedV11Message.SureClickStatuses unknownSurecickStatus = ConfigChangedV11Message.SureClickStatuses.Unknown;
-                ConfigChangedV11Message.SureClickStatuses hpDBProStatus = Config.SureClickStatus.GetValueOr(unknownSurecickStatus);
+                ConfigChangedV11Message.SureClickStatuses unknownSureClickStatus = ConfigChangedV11Message.SureClickStatuses.Unknown;
+                ConfigChangedV11Message.SureClickStatuses hpDBProStatus = Config.SureClickStatus.GetValueOr(unknownSureClickStatus);
                 var chUrlEmpty = new string[0];
 
                 var emptyDefaultScrubSettingsMap = new JObject(); ;
