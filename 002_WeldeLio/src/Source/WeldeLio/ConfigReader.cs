@@ -129,10 +129,10 @@ namespace WeldeLio
                     return new ReputationData(Optional<Pair<string, ulong>[]>.None());
                 }
 
-                var hklm = Registry.CurrentUser;
+                var hkcu = Registry.CurrentUser;
                 var reputableDomainsKeyPath = PathUtils.JoinPaths("Software", "Classes", "Local Settings",
                     "Software", "Bralara", "vSentry", "ReputableDomains");
-                using (var reputableDomainsKey = hklm.OpenSubKey(reputableDomainsKeyPath))
+                using (var reputableDomainsKey = hkcu.OpenSubKey(reputableDomainsKeyPath))
                 {
                     if (reputableDomainsKey == null)
                     {
@@ -144,7 +144,7 @@ namespace WeldeLio
                     var domains = reputableDomainsKey.GetValueNames()
                         .Select(name => new Pair<string, object>(name, reputableDomainsKey.GetValue(name)))
                         .Where(p => p.Second != null && p.Second is long &&
-                                    (ulong)Convert.ToUInt64(p.Second) > now)
+                                    Convert.ToUInt64(p.Second) > now)
                         .Select(p => new Pair<string, ulong>(p.First, Convert.ToUInt64(p.Second)));
 
                     return new ReputationData(domains.ToArray());
