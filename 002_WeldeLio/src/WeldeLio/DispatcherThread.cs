@@ -65,8 +65,7 @@ namespace WeldeLio
             this.WorkerThreadDispatcher
                 .UnhandledException += (sender, eventArgs) =>
                 {
-                    Exception ex = eventArgs.Exception;
-                    OnDispatcherError?.Invoke(ex);
+                    OnDispatcherError?.Invoke(eventArgs.Exception);
                 };
         }
 

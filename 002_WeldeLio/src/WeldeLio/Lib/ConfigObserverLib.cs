@@ -223,8 +223,7 @@ namespace WeldeLio
                         return new string[0];
                     }
 
-                    String[] strArray = MarshalStringArray(stringArrayPtr, arrayLength, CharSet.Wide);
-                    return strArray;
+                    return MarshalStringArray(stringArrayPtr, arrayLength, CharSet.Wide);
                 }
                 finally
                 {
@@ -281,9 +280,7 @@ namespace WeldeLio
             if (currArray.Contains(strToRemove))
             {
                 currArray.RemoveAll(str => str == strToRemove);
-                String[] result = currArray.ToArray();
-
-                this.SetStringListProperty(name, result);
+                this.SetStringListProperty(name, currArray.ToArray());
             }
         }
 
