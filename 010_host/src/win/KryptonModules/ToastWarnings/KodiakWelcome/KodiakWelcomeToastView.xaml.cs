@@ -19,9 +19,9 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.ToastWarnings.KodiakWelcome
             InitializeComponent();
             mRegistrationService = registrationService;
 
-            bool showReqisterText = Utils.GetTenantAffiliationUri() != null;
-            RegisterTextBorder.Visibility = Helpers.BoolToVisiblity(showReqisterText);
-            RegisterButton.Visibility = Helpers.BoolToVisiblity(showReqisterText);
+            bool showRegisterText = Utils.GetTenantAffiliationUri() != null;
+            RegisterTextBorder.Visibility = Helpers.BoolToVisiblity(showRegisterText);
+            RegisterButton.Visibility = Helpers.BoolToVisiblity(showRegisterText);
 
             if (!ThemeHelper.UseHighContrastTheme() && !ThemeHelper.UseDarkTheme())
             {
