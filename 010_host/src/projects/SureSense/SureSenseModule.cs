@@ -34,19 +34,19 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense
 
             Log.Info("SureSense module loaded");
 
-            var responsesPath = "pack://application:,,,/IXVEVO.SecurityDashboard.KryptonModules.honeycomb;component/Images/";
+            var imageRoot = "pack://application:,,,/IXVEVO.SecurityDashboard.KryptonModules.honeycomb;component/Images/";
             RegisterCardImages(ApplicationHealth.Ok,
-                new Uri(responsesPath + "HPSureSense.png"),
-                new Uri(responsesPath + "HPSureSense_HC.png"));
+                new Uri(imageRoot + "HPSureSense.png"),
+                new Uri(imageRoot + "HPSureSense_HC.png"));
             RegisterCardImages(ApplicationHealth.Running,
-                new Uri(responsesPath + "HPSureSense_running.png"),
-                new Uri(responsesPath + "HPSureSense_running_HC.png"));
+                new Uri(imageRoot + "HPSureSense_running.png"),
+                new Uri(imageRoot + "HPSureSense_running_HC.png"));
             RegisterCardImages(ApplicationHealth.Warning,
-                new Uri(responsesPath + "HPSureSense_warning.png"),
-                new Uri(responsesPath + "HPSureSense_warning_HC.png"));
+                new Uri(imageRoot + "HPSureSense_warning.png"),
+                new Uri(imageRoot + "HPSureSense_warning_HC.png"));
             RegisterCardImages(ApplicationHealth.Error,
-                new Uri(responsesPath + "HPSureSense_error.png"),
-                new Uri(responsesPath + "HPSureSense_error_HC.png"));
+                new Uri(imageRoot + "HPSureSense_error.png"),
+                new Uri(imageRoot + "HPSureSense_error_HC.png"));
         }
 
         #endregion
