@@ -665,12 +665,12 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureClick
             health.OverrideDisplayString(fullUpdate, ref statusString, ref helpString);
 
             bool alwaysShow = statusString != Properties.Resources.SureClickStatus_Running_Text;
-            bool isEnabled = appHealth > ApplicationHealth.Initialized;
+            bool showErrorIcon = appHealth > ApplicationHealth.Initialized;
 
             if (alwaysShow)
             {
                 // Notify the UI of the status change
-                mModuleUpdateHealth.UpdateModuleMessage(SureClickModuleInfo.Instance.SdkIdentifier, statusString, helpString, isEnabled);
+                mModuleUpdateHealth.UpdateModuleMessage(SureClickModuleInfo.Instance.SdkIdentifier, statusString, helpString, showErrorIcon);
             }
             else
             {
