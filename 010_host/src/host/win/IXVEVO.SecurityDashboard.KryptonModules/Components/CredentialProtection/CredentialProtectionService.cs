@@ -402,7 +402,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.CredentialProtectio
             // Get latest MII value for whether enable/disable is allowed from the console, indirectly
             // reduces constant polling while modal window is visible (is dependent on the regular
             // Timer_OnTick updates)
-            if (ValneMexCppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole") == 0)
+            if (ValneMexCppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole") == (int)ValneMex.EnableDisableMode.None)
             {
                 return false;
             }
@@ -415,7 +415,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.CredentialProtectio
             using (mEnabled.Guard())
             {
                 // Check setting again
-                if (ValneMexCppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole") == 0)
+                if (ValneMexCppLibs.GetPropertyInteger("vSentry.AllowDisableFromConsole") == (int)ValneMex.EnableDisableMode.None)
                 {
                     ValneMexLog.Error("Configuration does not allow user to enable/disable");
                     return;
