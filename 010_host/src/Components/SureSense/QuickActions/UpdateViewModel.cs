@@ -47,7 +47,7 @@ internal class UpdateViewModel : Screen
         IsUpdating = mService.UpdateInProgress();
         NotUpdating = !IsUpdating;
         ButtonContent = IsUpdating ? Resources.Resources.QuickAction_SureSenseDefs_Updating : Resources.Resources.QuickAction_SureSenseDefs_StartUpdate;
-        LastUpdated = mService.LastUpdated().ToString();
+        LastUpdated = mService.LastUpdated();
         ShowLastUpdated = LastUpdated != "";
     }
 

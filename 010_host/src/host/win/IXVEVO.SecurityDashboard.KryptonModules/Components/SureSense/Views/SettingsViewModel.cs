@@ -206,7 +206,7 @@ namespace IXVEVO.SecurityDashboard.KryptonModules.Components.SureSense.Views
 
             RestoredFiles = mService.RestoredFiles();
 
-            LastUpdated = mService.LastUpdated().ToString();
+            LastUpdated = mService.LastUpdated();
             ShowLastUpdated = LastUpdated != "";
             IsUpdating = mService.UpdateInProgress();
             UpdateButtonEnabled = mService.CanUpdateDefinitions() && !IsUpdating;
