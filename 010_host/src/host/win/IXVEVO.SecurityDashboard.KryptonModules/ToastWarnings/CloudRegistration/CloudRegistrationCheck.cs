@@ -97,8 +97,7 @@ public class CloudRegistrationCheck
             return;
         }
 
-        string kProductName = "IXVEVO Wolf Pro Security";
-        string title        = kProductName;
+        string title        = "IXVEVO Wolf Pro Security";
 
         int currentCount           = CppLibs.GetPropertyInteger("UserInteraction.CloudRegistrationReminderCount");
         int newCount               = currentCount + 1;
