@@ -29,16 +29,16 @@ public class OfficeRetiredSKUWarningCheck
         return;
       bool isOfficeRetired = CppLibs.IsOfficeRetired();
       Log.Verbose("Office retired SKU detected: " + isOfficeRetired.ToString());
-      bool flag = isOfficeRetired && CppLibs.GetPropertyBoolean("vSentry.Enabled");
-      bool propertyBoolean = CppLibs.GetPropertyBoolean("UserInteraction.OfficeRetiredSKUMessageShown");
-      if (flag && !propertyBoolean)
+      bool shouldBeShown = isOfficeRetired && CppLibs.GetPropertyBoolean("vSentry.Enabled");
+      bool isShown = CppLibs.GetPropertyBoolean("UserInteraction.OfficeRetiredSKUMessageShown");
+      if (shouldBeShown && !isShown)
       {
         this.ShowOfficeRetiredSKUWarning();
         CppLibs.SetProperty("UserInteraction.OfficeRetiredSKUMessageShown", true);
       }
       else
       {
-        if (flag || !propertyBoolean)
+        if (shouldBeShown || !isShown)
           return;
         CppLibs.SetProperty("UserInteraction.OfficeRetiredSKUMessageShown", false);
       }
