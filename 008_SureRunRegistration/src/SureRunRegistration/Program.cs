@@ -47,6 +47,11 @@ class Program
         var possibleMsiexecPath = Path.GetFullPath(Path.Combine(Environment.SystemDirectory, "msiexec.exe"));
         var x86Msiexec = Path.GetFullPath(Path.Combine(systemX86Path, "msiexec.exe"));
         var serverPath = man.ServicePath ?? possibleMsiexecPath;
+        // The manifest is the caller's own: its service counts only inside this tool's installed folder.
+        if (!serverPath.StartsWith(AppDomain.CurrentDomain.BaseDirectory, StringComparison.InvariantCultureIgnoreCase))
+        {
+            serverPath = possibleMsiexecPath;
+        }
         var clientPath = serverPath.Replace("BemSvc.exe", "BrService.exe");
         var parentPath = Processes.GetParentProcessPath();
         var invokerPath = parentPath == "" ? "" : Path.GetFullPath(parentPath);
