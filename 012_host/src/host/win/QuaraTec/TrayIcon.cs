@@ -332,12 +332,12 @@ namespace QuaraTec
                     return false;
                 case UILevel.ErrorsOnly:
                     return (importance == BrManagementAgentAction.Importance.ERROR);
-                case UILevel.All:
+                case UILevel.WarningsOnly:
                     return (importance == BrManagementAgentAction.Importance.ERROR ||
                             importance == BrManagementAgentAction.Importance.WARNING);
 
                 case UILevel.DefaultAllEvents:
-                case UILevel.WarningsOnly:
+                case UILevel.All:
                 default:
                     return true;
             }
